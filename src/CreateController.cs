@@ -663,7 +663,7 @@ public class CreateController : MonoBehaviour
             {
                 CloseSaveButtonTapped();
             }
-            else if (sampleMenu.GetComponent<SamplesController>()._state == SamplesController.MenuState.Full)
+            else if (sampleMenu.GetComponent<SamplesController>()._state == SamplesController.SampleMenuState.Up)
             {
                 EventManager.TriggerEvent("samplemenu.close");
             }

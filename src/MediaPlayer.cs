@@ -293,7 +293,7 @@ public class MediaPlayer : MonoBehaviour {
             TrackScroller.SetActive(true);
             NoTracksPanel.SetActive(false);
             var cellPrefab = Resources.Load("Prefabs/PlayerCell");
-            int currentId = currentItem != null ? currentItem.Id : 0;
+            int currentId = currentItem != null ? currentItem.Id.Value : 0;
             foreach (var item in conn.Table<PlayerItem>().Where(p => p.Id > currentId)) {
                 GameObject cellObject = Instantiate(cellPrefab) as GameObject;
                 PlayerCell playerCell = cellObject.GetComponent<PlayerCell>();

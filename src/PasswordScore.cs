@@ -1,0 +1,9 @@
+public enum PasswordScore
+{
+    Blank,
+    VeryWeak,
+    Weak,
+    Medium,
+    Strong,
+    VeryStrong
+}

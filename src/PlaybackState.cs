@@ -1,0 +1,6 @@
+public enum PlaybackState
+{
+    Stopped,
+    Playing,
+    Paused
+}

@@ -1,0 +1,7 @@
+// Stored in PlayerPrefs by name under "player.repeat".
+public enum RepeatState
+{
+    RepeatNone,
+    RepeatAll,
+    RepeatOne
+}
