@@ -11,7 +11,8 @@ using System.Text;
 /// which on first access finds the component, initialises it and keeps it alive across scene loads.
 /// </summary>
 public class Client : MonoBehaviour {
-	private const string BASE_URL = "https://api.loopstudio.example";
+	// The host points this at the server it runs against.
+	public static string BASE_URL = "https://api.loopstudio.example";
 	private const string CLIENT_ID = "YOUR_CLIENT_ID";
 	private const string CLIENT_SECRET = "YOUR_CLIENT_SECRET";
 	private HttpClient client;

@@ -47,6 +47,9 @@ public class Loop  {
 		set { bars = value; }
 	}
 	public DateTime LastUsed {get;set;}
+
+	// Where loop files are served from; the host points this at the server it runs against.
+	public static string downloadBaseURL = "https://cdn.loopstudio.example";
 	
 	public Loop() {
 		// A loop that has never been used gets the earliest date, so it sorts before any used
@@ -72,7 +75,7 @@ public class Loop  {
 	
 	public void Download() {
 		// The remote file is File plus .ogg, under the pack's folder on the CDN.
-		string downloadUrl = string.Format ("https://cdn.loopstudio.example/packs/{0}/{1}.ogg", PackId, File);
+		string downloadUrl = string.Format ("{0}/packs/{1}/{2}.ogg", downloadBaseURL, PackId, File);
 		DownloadManager.QueueFile (downloadUrl, pathToFile (), delegate {
 			EventManager.TriggerEvent ("loop.downloaded");
 			MarkDownloadComplete ();

@@ -6,7 +6,7 @@ using System.Text;
 using Facebook.Unity;
 
 public class Zendesk : MonoBehaviour {
-  string baseURL = "https://helpdesk.example/api/v2";
+  public string baseURL = "https://helpdesk.example/api/v2";
   string user = "support@helpdesk.example";
   string key = "YOUR_ZENDESK_API_TOKEN";
 
