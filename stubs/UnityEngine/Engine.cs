@@ -32,6 +32,9 @@ namespace UnityEngine
 
 		internal static IEnumerable<GameObject> AllObjects() { return objects.Where(g => !g.destroyed).ToList(); }
 
+		/// <summary>The objects without a parent, prefab templates left out, in creation order.</summary>
+		public static IEnumerable<GameObject> Roots() { return AllObjects().Where(g => g.transform.parent == null && !g.isTemplate).ToList(); }
+
 		internal static IEnumerable<Component> AllComponents() { return AllObjects().SelectMany(g => g.components).Where(c => !c.destroyed).ToList(); }
 
 		/// <summary>Registers the builder of a scene that SceneManager.LoadScene calls.</summary>
@@ -40,9 +43,14 @@ namespace UnityEngine
 		/// <summary>Clears every object, coroutine and pending call: a fresh engine for the next run.</summary>
 		public static void Reset()
 		{
+			foreach (GameObject go in objects)
+			{
+				go.destroyed = true;
+				foreach (Component c in go.components) c.destroyed = true;
+			}
 			objects.Clear(); coroutines.Clear(); invokes.Clear(); pendingDestroy.Clear();
 			pendingScene = null; activeScene = ""; building = 0; FrameTick = null;
-			Time.Reset(); Input.Reset(); Resources.Clear();
+			Time.Reset(); Input.Reset(); Resources.Clear(); Application.ClearQuit();
 		}
 
 		/// <summary>Runs build (a scene or prefab construction) without life-cycle calls, then wakes what became active.</summary>

@@ -8,9 +8,37 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
+	/// <summary>Run-time listeners, and persistent calls as a scene file wires them: a target object, a method name and
+	/// fixed arguments, copied with their targets mapped when an object tree is instantiated.</summary>
 	public abstract class UnityEventBase
 	{
-		internal abstract UnityEventBase Copy();
+		class PersistentCall { public Object target; public string method; public object[] args; }
+		List<PersistentCall> calls = new List<PersistentCall>();
+
+		public void AddPersistentListener(Object target, string methodName, params object[] args)
+		{
+			calls.Add(new PersistentCall { target = target, method = methodName, args = args });
+		}
+
+		protected void InvokePersistent(object dynamicArg, bool hasDynamic)
+		{
+			foreach (PersistentCall c in calls.ToList())
+			{
+				if (!c.target) continue;
+				var m = c.target.GetType().GetMethods().First(x => x.Name == c.method && (x.GetParameters().Length == c.args.Length || hasDynamic && c.args.Length == 0 && x.GetParameters().Length == 1));
+				m.Invoke(c.target, m.GetParameters().Length == c.args.Length ? c.args : new[] { dynamicArg });
+			}
+		}
+
+		internal UnityEventBase Copy(Func<Object, Object> map)
+		{
+			var e = (UnityEventBase)MemberwiseClone();
+			e.calls = calls.Select(c => new PersistentCall { target = map(c.target), method = c.method, args = c.args }).ToList();
+			e.CopyListeners();
+			return e;
+		}
+
+		protected abstract void CopyListeners();
 	}
 
 	public class UnityEvent : UnityEventBase
@@ -19,8 +47,8 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke() { foreach (UnityAction a in listeners.ToList()) a(); }
-		internal override UnityEventBase Copy() { var e = (UnityEvent)MemberwiseClone(); e.listeners = listeners.ToList(); return e; }
+		public void Invoke() { InvokePersistent(null, false); foreach (UnityAction a in listeners.ToList()) a(); }
+		protected override void CopyListeners() { listeners = listeners.ToList(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
@@ -29,7 +57,7 @@ namespace UnityEngine.Events
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToList()) a(arg0); }
-		internal override UnityEventBase Copy() { var e = (UnityEvent<T0>)MemberwiseClone(); e.listeners = listeners.ToList(); return e; }
+		public void Invoke(T0 arg0) { InvokePersistent(arg0, true); foreach (UnityAction<T0> a in listeners.ToList()) a(arg0); }
+		protected override void CopyListeners() { listeners = listeners.ToList(); }
 	}
 }

@@ -66,7 +66,7 @@ namespace UnityEngine
 			switch (value)
 			{
 				case Object o: return map.TryGetValue(o, out Object mapped) ? mapped : o;
-				case UnityEventBase e: return e.Copy();
+				case UnityEventBase e: return e.Copy(o => o != null && map.TryGetValue(o, out Object m) ? m : o);
 				case Array a when typeof(Object).IsAssignableFrom(a.GetType().GetElementType()):
 					Array arr = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
 					for (int i = 0; i < a.Length; i++) arr.SetValue(MapValue(a.GetValue(i), map), i);

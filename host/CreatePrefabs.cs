@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace RemxHost
+{
+	public static class CreatePrefabs
+	{
+		public static void Register()
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace RemxHost
+{
+	public static class HubPrefabs
+	{
+		public static void Register()
+		{
+		}
+	}
+}

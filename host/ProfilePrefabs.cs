@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace RemxHost
+{
+	public static class ProfilePrefabs
+	{
+		public static void Register()
+		{
+		}
+	}
+}
