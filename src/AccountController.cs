@@ -119,7 +119,7 @@ public class AccountController : MonoBehaviour
 
       if(code == string.Empty || password == string.Empty) return;
       if(password.Length < 6) {
-        errorText.GetComponent<Text>().text = "Password must be at least 8 letters";
+        errorText.GetComponent<Text>().text = "Password must be at least 6 letters";
         AnalyticsManager.LogRegistrationFailure("password.short");
         errorText.SetActive(true);
         return;

@@ -15,6 +15,7 @@ public class AchievementModel : MonoBehaviour
 
     public void UnlockAchievement(Achievement achievement, System.Action<bool> onComplete)
     {
+        achievement.Unlocked = true;
         SQLiteConnection db = DataService.GetConnection();
         db.Update(achievement);
 

@@ -52,6 +52,15 @@ public class ChartModel : MonoBehaviour
                         hit.ArtistId = hit.artist.Id;
                         dbConn.Insert(hit);
                     }
+
+                    for (int i = 0; i < chartResult.hot.Count; i++)
+                    {
+                        ChartHit hit = chartResult.hot[i];
+                        hit.DJayName = hit.artist.djay_name;
+                        hit.Chart = "hot";
+                        hit.ArtistId = hit.artist.Id;
+                        dbConn.Insert(hit);
+                    }
                 });
                 EventManager.TriggerEvent("model.charts.update");
             }

@@ -12,12 +12,14 @@ public class FeatureModel : MonoBehaviour
 				FeatureResult featureResult = JsonUtility.FromJson<FeatureResult>(Client.FixJSON(request));
 				SQLiteConnection dbConn = DataService.GetConnection();
 				dbConn.RunInTransaction(() => {
-					dbConn.DeleteAll<Feature>();
 					foreach (Feature feature in featureResult.Features) {
 						Feature obj = dbConn.Table<Feature>().Where(f => f.Id == feature.Id).FirstOrDefault();
 						if ( obj != null ) {
 							feature.Downloaded = obj.Downloaded;
 						}
+					}
+					dbConn.DeleteAll<Feature>();
+					foreach (Feature feature in featureResult.Features) {
 						dbConn.Insert(feature);
 					}
 				});

@@ -158,7 +158,7 @@ public class MediaPlayer : MonoBehaviour {
 
         PlayerItem prev;
         if (currentItem != null) {
-            prev = conn.Table<PlayerItem>().Where(p => p.Id < currentItem.Id).FirstOrDefault();
+            prev = conn.Table<PlayerItem>().Where(p => p.Id < currentItem.Id).OrderByDescending(p => p.Id).FirstOrDefault();
         }
         else {
             prev = conn.Table<PlayerItem>().FirstOrDefault();

@@ -58,6 +58,7 @@ public class PackModel : MonoBehaviour
 					  	pack.Downloaded = obj.Downloaded;
 					  	pack.IsDownloading = obj.IsDownloading;
 					  	pack.LoopsDownloaded = obj.LoopsDownloaded;
+					  	pack.BannerDownloaded = obj.BannerDownloaded;
 						  foreach ( Loop loop in GetLoopsInPack(pack) ) {
 						    dbConn.Delete(loop);
 						  }

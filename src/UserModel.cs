@@ -28,6 +28,7 @@ public class UserModel : MonoBehaviour {
 
     Client.Post ("/security/account", user, (String request, bool success) => {
       if (success) {
+        PlayerPrefs.SetString("AchievementUnlocked", "register");
         EventManager.TriggerEvent("achievement.unlock");
         AnalyticsManager.LogRegistrationComplete("email");
         Login (user.username, user.password, onComplete);

@@ -218,13 +218,12 @@ namespace RemxServer
             });
 
             api("POST", "/achievements", (c, body) => {
-                var u = bearer(c);
-                if (u == null) return unauthorized;
                 var a = Parse<Achievement>(body);
                 if (a == null) return Error(400, "invalid achievement");
-                var known = store.Achievements.FirstOrDefault(x => x.key == a.key) ?? a;
-                u.Unlocked.Add(known.key);
-                return Ok(known.As(true));
+                lock (store.Posted) store.Posted.Add(a);
+                var u = bearer(c);
+                if (u != null && a.unlocked) u.Unlocked.Add(a.key);
+                return Ok(a);
             });
 
             api("GET", "/tracks", (c, body) => {

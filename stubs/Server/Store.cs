@@ -84,6 +84,8 @@ namespace RemxServer
         public Charts Charts = new Charts();
         public List<Feature> Features = new List<Feature>();
         public List<Achievement> Achievements = new List<Achievement>();
+        /// <summary>Achievements as the app posted them.</summary>
+        public List<Achievement> Posted = new List<Achievement>();
         public List<User> Users = new List<User>();
         /// <summary>Access token to user id, and refresh token to user id.</summary>
         public Dictionary<string, int> Tokens = new Dictionary<string, int>(), Refresh = new Dictionary<string, int>();
