@@ -45,16 +45,10 @@ class DownloadManager : MonoBehaviour {
 			BackgroundDownload _download = instance._queue.Dequeue () as BackgroundDownload;
 			Thread _thread = new Thread (() => {
 				using (WebClient client = new WebClient ()) {
-					long bytesTotal = 0;
-					client.DownloadProgressChanged += new DownloadProgressChangedEventHandler ((sender, e) => { 
-						// The total size is recorded only once progress reaches 100 percent. A
-						// finished file whose length differs from it counts as failed.
-						if(e.ProgressPercentage == 100) {
-							bytesTotal = e.TotalBytesToReceive;
-						}
-					});
 					client.DownloadFileCompleted += new AsyncCompletedEventHandler ((sender, e) => {
-						if (e.Error != null || e.Cancelled || new System.IO.FileInfo(_download.Path).Length != bytesTotal) {
+						// A finished file whose length differs from the response's Content-Length
+						// counts as failed.
+						if (e.Error != null || e.Cancelled || new System.IO.FileInfo(_download.Path).Length != Convert.ToInt64(client.ResponseHeaders[HttpResponseHeader.ContentLength])) {
 							Debug.LogError(_download.Uri);
 							if (e.Error != null) {
 								Debug.LogError (e.Error.Message);
