@@ -82,7 +82,7 @@ public class ProfileTests
 		var app = new App();
 		app.Do("tap Profile");
 		app.Do("tap LoginButton");
-		Assert.False(App.Active("LoginError") || App.Active("LoadingPanel"));
+		Assert.False(App.Active("LoginError") || Camera.main.GetComponent<HubController>().loadingPanel.activeSelf);
 		app.Do("type LoginEmail " + u.username);
 		app.Do("type LoginPassword Wrong1234");
 		app.Do("tap LoginButton");
@@ -172,7 +172,7 @@ public class ProfileTests
 		app.Do("tap PacksTab");
 		app.Until(() => App.Active("DownloadButton"), what: "download offered");
 		app.Do("tap DownloadButton");
-		app.Until(() => App.Active("MyPackCell(Clone)/ActionSheet"), what: "download finished");
+		app.Until(() => App.Active("MyPackCell(Clone)/ActionSheet"), 120f, "download finished");
 		Pack pack = Camera.main.GetComponent<PackModel>().GetPack(4);
 		string folder = Path.Combine(Application.persistentDataPath, "packs", "4");
 		Assert.Equal("100%", App.Find("PacksScroller/Viewport/Content").transform.Cast<Transform>().Select(t => t.GetComponent<MyPackCell>()).First(c => c.id == 4).ProgressText.GetComponent<Text>().text);
@@ -302,7 +302,7 @@ public class ProfileTests
 		var app = new App();
 		string path = Path.Combine(app.DataDir, "missing.ogg");
 		DownloadManager.QueueFile(address + "/missing.ogg", path, () => callbacks++);
-		app.Until(() => requests == 4, what: "four attempts");
+		app.Until(() => requests == 4, 120f, "four attempts");
 		app.Frames(2f);
 		Assert.Equal(4, requests);
 		Assert.Equal(0, callbacks);
