@@ -97,7 +97,16 @@ namespace RemxHost
 			}
 		}
 
-		static GameObject Find(string path) { return path == null ? null : GameObject.Find(path); }
+		/// <summary>An active object by name or path; PATH#N is the N-th active child of PATH (rows of the same name).</summary>
+		public static GameObject Find(string path)
+		{
+			if (path == null) return null;
+			int hash = path.LastIndexOf('#');
+			if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out int n)) return GameObject.Find(path);
+			GameObject parent = GameObject.Find(path.Substring(0, hash));
+			if (parent == null) return null;
+			return parent.transform.Cast<Transform>().Select(t => t.gameObject).Where(g => g.activeSelf).ElementAtOrDefault(n - 1);
+		}
 
 		static string Pointer(string what, string path, float[] xy)
 		{

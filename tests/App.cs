@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using RemxHost;
@@ -27,6 +28,8 @@ public class App
 	public App(string dataDir = null)
 	{
 		DataDir = dataDir ?? Directory.CreateTempSubdirectory("remx-test").FullName;
+		// A new start of the app: the billing store that an earlier start initialised (a static) is gone.
+		typeof(IAPManagerScript).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		HostApp.Start(Server.Base, DataDir);
 		Frames(0.2f);
 	}
