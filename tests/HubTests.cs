@@ -118,6 +118,12 @@ public class HubTests
 		app.Do("tilt landscape");
 		app.Until(() => App.Active("CreateLoadingPanel"), 1, "create loading panel");
 		app.Until(() => SceneManager.GetActiveScene().name == "REMX_Create", 3, "REMX_Create");
+		Assert.True(App.Active("/Services") && App.Find("/Services").GetComponent<EventManager>() != null);
+		Assert.False(App.Active("/Data") || App.Active("/Home"));
+
+		SceneManager.LoadScene("REMX_Hub");
+		app.Until(() => App.Active("HomePanel"), 3, "back in the hub");
+		Assert.Single(Engine.Roots(), r => r.name == "Services");
 	}
 
 	[Fact]
@@ -146,6 +152,9 @@ public class HubTests
 		Assert.False(Application.isQuitting);
 		app.Do("back");
 		Assert.True(Application.isQuitting);
+
+		app.Do("tap TabBar/Create");
+		app.Until(() => SceneManager.GetActiveScene().name == "REMX_Create", 3, "REMX_Create");
 	}
 
 	[Fact]
