@@ -57,7 +57,8 @@ namespace RemxHost
 			switch (words[0])
 			{
 				case "tap":
-					Button button = Find(arg)?.GetComponent<Button>();
+					arg = string.Join(' ', words.Skip(1));
+					Button button = Find(arg)?.GetComponentInParent<Button>();
 					if (button == null) return "no button at " + arg;
 					return button.Tap() ? "" : arg + " is not active or not interactable";
 				case "type":
@@ -75,7 +76,8 @@ namespace RemxHost
 				case "press":
 				case "drag":
 				case "release":
-					return Pointer(words[0], arg, words.Skip(2).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray());
+					int numbers = words.Length > 3 && words.TakeLast(2).All(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)) ? 2 : 0;
+					return Pointer(words[0], string.Join(' ', words.Skip(1).Take(words.Length - 1 - numbers)), words.Skip(words.Length - numbers).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray());
 				case "pull":
 					ScrollRect scroll = Find(arg)?.GetComponent<ScrollRect>();
 					if (scroll == null) return "no scroll view at " + arg;
@@ -97,20 +99,33 @@ namespace RemxHost
 			}
 		}
 
-		/// <summary>An active object by name or path; PATH#N is the N-th active child of PATH (rows of the same name).</summary>
+		/// <summary>An active object by name or path; PATH#N is the N-th active child of PATH (rows of the same name); else one
+		/// showing that text (the name a person sees on a cell), "NAME#2" the second such.</summary>
 		public static GameObject Find(string path)
 		{
-			if (path == null) return null;
-			int hash = path.LastIndexOf('#');
-			if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out int n)) return GameObject.Find(path);
-			GameObject parent = GameObject.Find(path.Substring(0, hash));
-			if (parent == null) return null;
-			return parent.transform.Cast<Transform>().Select(t => t.gameObject).Where(g => g.activeSelf).ElementAtOrDefault(n - 1);
+			if (string.IsNullOrEmpty(path)) return null;
+			GameObject found = GameObject.Find(path);
+			if (found != null) return found;
+			int hash = path.LastIndexOf('#'), n;
+			if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out n)) { hash = path.Length; n = 1; }
+			string name = path.Substring(0, hash);
+			if (name.Contains('/'))
+			{
+				GameObject parent = GameObject.Find(name);
+				return parent == null ? null : parent.transform.Cast<Transform>().Select(t => t.gameObject).Where(g => g.activeSelf).ElementAtOrDefault(n - 1);
+			}
+			return Active(Engine.Roots()).Where(g => g.name == name || g.GetComponent<Text>()?.text == name || g.GetComponent<TextMesh>()?.text == name).Skip(n - 1).FirstOrDefault();
+		}
+
+		static IEnumerable<GameObject> Active(IEnumerable<GameObject> objects)
+		{
+			return objects.Where(g => g.activeInHierarchy).SelectMany(g => new[] { g }.Concat(Active(g.transform.Cast<Transform>().Select(t => t.gameObject))));
 		}
 
 		static string Pointer(string what, string path, float[] xy)
 		{
 			GameObject target = what == "press" ? Find(path) : pressed;
+			if (what == "press") target = (target?.GetComponentInParent(typeof(IEventSystemHandler)) as Component)?.gameObject ?? target;
 			if (target == null) return "nothing " + (what == "press" ? "at " + path : "pressed");
 			Vector2 screen = xy.Length >= 2 ? new Vector2(xy[0], xy[1]) : what == "press" ? ScreenPoint(target) : (Vector2)Input.mousePosition;
 			Vector3 world = Camera.main != null ? Camera.main.ScreenToWorldPoint(new Vector3(screen.x, screen.y, 0)) : Vector3.zero;

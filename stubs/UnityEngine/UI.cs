@@ -1,6 +1,7 @@
 // Stand-in for the game engine's UI: RectTransform, Canvas and UnityEngine.UI's Graphic, Image, RawImage, Text, Button,
-// InputField, ScrollRect, Slider and LayoutElement. Nothing is drawn; sizes come from what the host sets.
+// InputField, ScrollRect, Slider, LayoutElement and VerticalLayoutGroup. Nothing is drawn; sizes come from what the host sets.
 using System;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -9,7 +10,8 @@ namespace UnityEngine
 	{
 		public enum Axis { Horizontal, Vertical }
 		public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f);
-		public Vector2 anchoredPosition;
+		/// <summary>The local position's x and y (anchors at the parent's centre).</summary>
+		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
 		public Vector2 sizeDelta;
 		public Vector2 offsetMin, offsetMax;
 		/// <summary>The laid-out size: set by the host, or by SetSizeWithCurrentAnchors.</summary>
@@ -26,7 +28,11 @@ namespace UnityEngine
 
 	public sealed class Canvas : Behaviour
 	{
-		public static void ForceUpdateCanvases() { }
+		/// <summary>Runs the layout groups, as a canvas update does.</summary>
+		public static void ForceUpdateCanvases()
+		{
+			foreach (UI.VerticalLayoutGroup group in Engine.AllComponents().OfType<UI.VerticalLayoutGroup>()) group.Layout();
+		}
 	}
 
 	public class Sprite : Object { }
@@ -134,5 +140,21 @@ namespace UnityEngine.UI
 	public class LayoutElement : MonoBehaviour
 	{
 		public float preferredHeight = -1, preferredWidth = -1, minHeight = -1, minWidth = -1;
+	}
+
+	/// <summary>Stacks the active children top down by their preferred (else laid-out) heights.</summary>
+	public class VerticalLayoutGroup : MonoBehaviour
+	{
+		internal void Layout()
+		{
+			float y = 0;
+			foreach (Transform child in transform)
+			{
+				if (!child.gameObject.activeSelf || !(child is RectTransform rect)) continue;
+				rect.anchoredPosition = new Vector2(rect.anchoredPosition.x, -y);
+				LayoutElement element = child.GetComponent<LayoutElement>();
+				y += (element != null && element.preferredHeight >= 0 ? element.preferredHeight : rect.size.y);
+			}
+		}
 	}
 }
