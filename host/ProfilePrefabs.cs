@@ -25,7 +25,7 @@ namespace RemxHost
 			Ui.Button(packCell.ActionSheet.transform, "CloseSheetButton", packCell, "CloseActionSheet");
 			Resources.Register("Prefabs/MyPackCell", Engine.MakeTemplate(pack));
 
-			GameObject track = Ui.Size(Ui.Node(null, "TrackCell"), 375, 72);
+			GameObject track = Ui.Size(Ui.Button(null, "TrackCell"), 375, 72);
 			var trackCell = track.AddComponent<TrackCell>();
 			trackCell.DetailsPanel = Ui.Node(track.transform, "DetailsPanel");
 			trackCell.Title = Ui.Label(trackCell.DetailsPanel.transform, "Title");
