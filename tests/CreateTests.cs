@@ -13,12 +13,16 @@ public class CreateTests
 {
 	static readonly HttpClient http = new HttpClient();
 
-	/// <summary>Tilts the phone and opens REMX_Create from the hub, as its Create button does.</summary>
+	/// <summary>Opens REMX_Create from the hub as a person does: the first-time panel's Create, or the tab bar's, tilted.</summary>
 	static App Open(App app = null)
 	{
 		app = app ?? new App();
+		if (SceneManager.GetActiveScene().name == "REMX_Create") app.Do("tap HomeButton");
+		app.Until(() => App.Active("Home"), 30, "the hub");
+		if (App.Active("LegalScreen")) app.Do("tap LegalScreen/Accept");
+		app.Do(App.Active("FirstTimePanel") ? "tap FirstTimePanel/Create" : "tap TabBar/Create");
 		app.Do("tilt landscape");
-		Engine.LoadScene("REMX_Create");
+		app.Until(() => SceneManager.GetActiveScene().name == "REMX_Create", 5, "REMX_Create");
 		app.Frames(0.5f);
 		return app;
 	}
