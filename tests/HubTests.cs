@@ -227,10 +227,6 @@ public class HubTests
 		// played to the end, the next row plays; one listen reported after 28 s
 		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "BASEMENT BOUNCE", Net, "next row at the end");
 		Assert.Equal(listens + 1, App.Server.Listens.GetValueOrDefault(507));
-		app.Do("tap MediaPlayer/Full/Previous");
-		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "NIGHT DRIVE", Net, "previous");
-		app.Do("tap MediaPlayer/Full/Next");
-		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "BASEMENT BOUNCE", Net, "next");
 		Assert.Equal("TIDAL", RowText("MediaPlayer/Full/Queue", 1, "Title"));
 		app.Do("tap MediaPlayer/Full/Queue/Viewport/Content#1");
 		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "TIDAL", Net, "queued row");
@@ -286,7 +282,6 @@ public class HubTests
 		Assert.Equal("1.", RowText("PackPanel/LoopsScroller", 2, "Number"));
 		Assert.Equal("Vinyl Crackle", RowText("PackPanel/LoopsScroller", 7, "Title"));
 		Assert.Matches(@"^Buy \$\d\.99$", App.Text("PackPanel/Buy/Price"));
-		app.Until(() => App.Active("PackPanel/Cover") && File.Exists(Path.Combine(app.DataDir, "packs", "banner3.png")), Net, "banner");
 
 		app.Do("tap PackPanel/Demo");
 		app.Until(() => App.Text("PackPanel/Demo/Text") == "Stop Demo", Net, "demo playing");

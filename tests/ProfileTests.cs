@@ -11,7 +11,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The Profile tab's jobs (issue 4: 10-16 and 18), then the download and client rules they rest on.</summary>
+/// <summary>The Profile tab's jobs (issue 4: 10-16 and 18), then the download and client rules they rest on. A successful
+/// registration and the recover panel are tried in FaultTests (issue 6).</summary>
 public class ProfileTests
 {
 	static RemxServer.User NewUser(string dj = "", params string[] tracks)
@@ -43,7 +44,7 @@ public class ProfileTests
 	static int Cells(string list) { return App.Find(list + "/Viewport/Content").transform.childCount; }
 
 	[Fact]
-	public void Job10_RegisterShowsEachMessageThenLogsIn()
+	public void Job10_RegisterShowsEachMessage()
 	{
 		string taken = NewUser().username, email = "new" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
 		var app = new App();
@@ -67,12 +68,6 @@ public class ProfileTests
 		Assert.False(App.Active("LoginError"));
 		app.Frames(1f);
 		Assert.Equal("Sorry, there was an error with your details", App.Text("LoginError"));
-
-		app.Do("type LoginEmail " + email);
-		app.Do("tap RegisterButton");
-		app.Until(() => App.Active("ProfilePanel"), what: "registered user logged in");
-		Assert.Equal(email, Camera.main.GetComponent<UserModel>().currentUser.Username);
-		Assert.NotNull(App.Server.FindUser(email));
 	}
 
 	[Fact]
@@ -103,30 +98,8 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job12_ForgotAndRecoverPassword()
+	public void Job12_ResetLinkFillsTheRecoverCode()
 	{
-		var u = NewUser();
-		var app = new App();
-		app.Do("tap Profile");
-		app.Do("tap ForgotButton");
-		app.Do("type ResetEmail " + u.username);
-		app.Do("tap ResetButton");
-		app.Until(() => App.Active("ForgotPopup"), what: "reset sent");
-		app.Do("tap EnterCodeButton");
-		app.Do("type RecoverCode " + App.Server.LastResetCode);
-		// The short-password message itself (8 instead of 6) belongs to issue 6.
-		app.Do("type RecoverPassword Ab1cd");
-		app.Do("tap UpdatePasswordButton");
-		Assert.True(App.Active("RecoverError"));
-		app.Do("type RecoverPassword abcdefg1");
-		app.Do("tap UpdatePasswordButton");
-		Assert.Equal("Password must contain uppercase and numbers", App.Text("RecoverError"));
-		app.Do("type RecoverPassword Newpass12");
-		app.Do("tap UpdatePasswordButton");
-		app.Until(() => App.Active("LoginPanel"), what: "back to log-in");
-		Assert.Equal("Newpass12", u.password);
-		LogIn(app, u);
-
 		Application.persistentDataPath = Directory.CreateTempSubdirectory("remx-test").FullName;
 		PlayerPrefs.SetString("forgot.token", "123456");
 		new App(Application.persistentDataPath);

@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using RemxHost;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using Xunit;
+
+/// <summary>The own-code faults of issue 6, each tried through the job it breaks.</summary>
+public class FaultTests
+{
+	const float Net = 120;
+	/// <summary>A write time set on files on disk: a download that writes them again changes it.</summary>
+	static readonly DateTime Old = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+	/// <summary>A new user past the legal screen and the first-time panel, the charts loaded.</summary>
+	static App Hub()
+	{
+		var app = new App();
+		app.Until(() => App.Active("HomePanel"), Net, "Home");
+		app.Do("tap LegalScreen/Accept");
+		app.Do("tap FirstTimePanel/Skip");
+		app.Until(() => Rows("TracksScroller") == 3, Net, "charts loaded");
+		return app;
+	}
+
+	static GameObject Row(string list, int n) { return HostApp.Find(list + "/Viewport/Content#" + n); }
+	static int Rows(string list) { return App.Find(list + "/Viewport/Content").transform.childCount; }
+	static string RowText(string list, int n, string child) { return Row(list, n).transform.Find(child).GetComponent<Text>().text; }
+
+	[Fact]
+	public void HotTabListsTheServersHotChart()
+	{
+		App app = Hub();
+		app.Do("tap Hot");
+		app.Frames(0.5f);
+		Assert.Equal(App.Server.Charts.hot.Select(h => h.title.ToUpperInvariant()), Enumerable.Range(1, Rows("TracksScroller")).Select(n => RowText("TracksScroller", n, "Title")));
+		Assert.Equal("3.", RowText("TracksScroller", 3, "Number"));
+	}
+
+	[Fact]
+	public void FeaturesLoadedAgainDownloadNoBannerOnDisk()
+	{
+		App app = Hub();
+		app.Until(() => DataService.GetConnection().Table<Feature>().ToList().Count(f => f.Downloaded) == App.Server.Features.Count, Net, "banners downloaded");
+		string[] banners = Directory.GetFiles(Path.Combine(app.DataDir, "banners"), "*.png", SearchOption.AllDirectories);
+		foreach (string banner in banners) File.SetLastWriteTimeUtc(banner, Old);
+
+		// The next start loads the features again; its carousel fills after that load, or after a banner fetched again.
+		app = new App(app.DataDir);
+		HorizontalScrollSnap home = App.Find("HomePanel/Carousel").GetComponent<HorizontalScrollSnap>();
+		app.Until(() => home._screens > 0, Net, "home banners after the features loaded");
+		Assert.All(banners, banner => Assert.Equal(Old, File.GetLastWriteTimeUtc(banner)));
+	}
+
+	[Fact]
+	public void StoreLoadedAgainDownloadsNoPackBannerOnDisk()
+	{
+		App app = Hub();
+		app.Do("tap TabBar/Store");
+		app.Until(() => Rows("PacksScroller") == 3, Net, "packs");
+		app.Do("tap PacksScroller/Viewport/Content#2");
+		app.Until(() => App.Active("PackPanel/Cover"), Net, "banner shown");
+		app.Do("tap PackPanel/Close");
+		string banner = Path.Combine(app.DataDir, "packs", "banner3.png");
+		File.SetLastWriteTimeUtc(banner, Old);
+
+		GameObject first = Row("PacksScroller", 1);
+		app.Do("pull PacksScroller");
+		app.Until(() => first == null && Rows("PacksScroller") == 3, Net, "store reloaded");
+		app.Do("tap PacksScroller/Viewport/Content#2");
+		app.Until(() => App.Active("PackPanel/Cover"), Net, "banner shown again");
+		Assert.Equal(Old, File.GetLastWriteTimeUtc(banner));
+	}
+
+	[Fact]
+	public void NextThenPreviousFromTheThirdRowPlaysTheSecond()
+	{
+		App app = Hub();
+		app.Do("tap TracksScroller/Viewport/Content#2");
+		app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "playing");
+		app.Frames(0.3f);
+		app.Do("tap MediaPlayer/Bar/Maximise");
+		app.Frames(0.3f);
+		app.Do("tap MediaPlayer/Full/Next");
+		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "TIDAL", Net, "third row");
+		app.Do("tap MediaPlayer/Full/Previous");
+		app.Until(() => App.Active("MediaPlayer/Full/Pause"), Net, "previous playing");
+		Assert.Equal("BASEMENT BOUNCE", App.Text("MediaPlayer/Full/Title"));
+	}
+
+	[Fact]
+	public void RecoverPanelAsksForSixLettersAndTakesSeven()
+	{
+		RemxServer.User u;
+		lock (App.Server) u = App.Server.AddUser(new RemxServer.User { username = "f" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com", password = "Secret123" });
+		var app = new App();
+		app.Do("tap Profile");
+		app.Do("tap ForgotButton");
+		app.Do("type ResetEmail " + u.username);
+		app.Do("tap ResetButton");
+		app.Until(() => App.Active("ForgotPopup"), what: "reset sent");
+		app.Do("tap EnterCodeButton");
+		app.Do("type RecoverCode " + App.Server.LastResetCode);
+		foreach (var (password, message) in new[] { ("Ab1cd", "Password must be at least 6 letters"), ("abcdefg1", "Password must contain uppercase and numbers") })
+		{
+			app.Do("type RecoverPassword " + password);
+			app.Do("tap UpdatePasswordButton");
+			Assert.Equal(message, App.Text("RecoverError"));
+		}
+		app.Do("type RecoverPassword Secr3t!");
+		app.Do("tap UpdatePasswordButton");
+		app.Until(() => App.Active("LoginPanel"), what: "back to log-in");
+		Assert.Equal("Secr3t!", u.password);
+		app.Do("type LoginEmail " + u.username);
+		app.Do("type LoginPassword Secr3t!");
+		app.Do("tap LoginButton");
+		app.Until(() => App.Active("ProfilePanel"), what: "logged in with the new password");
+	}
+
+	[Fact]
+	public void RegisteringShowsTheAchievementAndPostsItUnlocked()
+	{
+		string email = "f" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
+		var app = new App();
+		int posted;
+		lock (App.Server.Posted) posted = App.Server.Posted.Count;
+		app.Do("tap Profile");
+		app.Do("type LoginEmail " + email);
+		app.Do("type LoginPassword Abcdefgh1");
+		app.Do("tap RegisterButton");
+		app.Until(() => App.Active("ProfilePanel"), what: "registered user logged in");
+		Assert.Equal(email, Camera.main.GetComponent<UserModel>().currentUser.Username);
+		Assert.True(App.Active("UnlockPanel"), "unlock panel shown");
+		Assert.Equal("Welcome to REMX", App.Text("UnlockPanel/Title"));
+		Assert.Equal("Create your account", App.Text("UnlockPanel/Description"));
+		app.Until(() => { lock (App.Server.Posted) return App.Server.Posted.Count > posted; }, what: "achievement posted");
+		RemxServer.Achievement sent;
+		lock (App.Server.Posted) sent = App.Server.Posted.Skip(posted).Single();
+		Assert.Equal("register", sent.key);
+		Assert.True(sent.unlocked, "posted as unlocked");
+	}
+}
