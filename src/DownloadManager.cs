@@ -46,9 +46,9 @@ class DownloadManager : MonoBehaviour {
 			Thread _thread = new Thread (() => {
 				using (WebClient client = new WebClient ()) {
 					client.DownloadFileCompleted += new AsyncCompletedEventHandler ((sender, e) => {
-						// A finished file whose length differs from the response's Content-Length
-						// counts as failed.
-						if (e.Error != null || e.Cancelled || new System.IO.FileInfo(_download.Path).Length != Convert.ToInt64(client.ResponseHeaders[HttpResponseHeader.ContentLength])) {
+						// A finished file that is missing (another download of the same path deleted it)
+						// or whose length differs from the response's Content-Length counts as failed.
+						if (e.Error != null || e.Cancelled || !File.Exists(_download.Path) || new System.IO.FileInfo(_download.Path).Length != Convert.ToInt64(client.ResponseHeaders[HttpResponseHeader.ContentLength])) {
 							Debug.LogError(_download.Uri);
 							if (e.Error != null) {
 								Debug.LogError (e.Error.Message);
