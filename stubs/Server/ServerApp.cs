@@ -220,7 +220,7 @@ namespace RemxServer
             api("POST", "/achievements", (c, body) => {
                 var a = Parse<Achievement>(body);
                 if (a == null) return Error(400, "invalid achievement");
-                lock (store.Posted) store.Posted.Add(a);
+                store.Posted.Add(a);
                 var u = bearer(c);
                 if (u != null && a.unlocked) u.Unlocked.Add(a.key);
                 return Ok(a);

@@ -92,7 +92,7 @@ namespace UnityEngine
 				BuildScene(name);
 			}
 			Time.Advance(deltaTime);
-			foreach (Behaviour b in Behaviours().Where(b => !b.started && b.isActiveAndEnabled))
+			foreach (Behaviour b in Behaviours())
 			{
 				if (b.started || !b.isActiveAndEnabled) continue;
 				b.started = true;
