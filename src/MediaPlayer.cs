@@ -109,7 +109,7 @@ public class MediaPlayer : MonoBehaviour {
                     play(currentItem);
                 }
                 else {
-                    NextTrack();
+                    pickNextTrack();
                 }
             }
         }

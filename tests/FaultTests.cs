@@ -1,38 +1,24 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using RemxHost;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
+using static App;
 
-/// <summary>The own-code faults of issue 6, each tried through the job it breaks.</summary>
+/// <summary>The own-code faults of issues 6 and 9, each tried through the job it breaks.</summary>
 public class FaultTests
 {
-	const float Net = 120;
 	/// <summary>A write time set on files on disk: a download that writes them again changes it.</summary>
 	static readonly DateTime Old = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
-	/// <summary>A new user past the legal screen and the first-time panel, the charts loaded.</summary>
-	static App Hub()
-	{
-		var app = new App();
-		app.Until(() => App.Active("HomePanel"), Net, "Home");
-		app.Do("tap LegalScreen/Accept");
-		app.Do("tap FirstTimePanel/Skip");
-		app.Until(() => Rows("TracksScroller") == 3, Net, "charts loaded");
-		return app;
-	}
-
-	static GameObject Row(string list, int n) { return HostApp.Find(list + "/Viewport/Content#" + n); }
-	static int Rows(string list) { return App.Find(list + "/Viewport/Content").transform.childCount; }
-	static string RowText(string list, int n, string child) { return Row(list, n).transform.Find(child).GetComponent<Text>().text; }
 
 	[Fact]
 	public void HotTabListsTheServersHotChart()
 	{
-		App app = Hub();
+		App app = NewUser();
 		app.Do("tap Hot");
 		app.Frames(0.5f);
 		Assert.Equal(App.Server.Charts.hot.Select(h => h.title.ToUpperInvariant()), Enumerable.Range(1, Rows("TracksScroller")).Select(n => RowText("TracksScroller", n, "Title")));
@@ -42,7 +28,7 @@ public class FaultTests
 	[Fact]
 	public void FeaturesLoadedAgainDownloadNoBannerOnDisk()
 	{
-		App app = Hub();
+		App app = NewUser();
 		app.Until(() => DataService.GetConnection().Table<Feature>().ToList().Count(f => f.Downloaded) == App.Server.Features.Count, Net, "banners downloaded");
 		string[] banners = Directory.GetFiles(Path.Combine(app.DataDir, "banners"), "*.png", SearchOption.AllDirectories);
 		foreach (string banner in banners) File.SetLastWriteTimeUtc(banner, Old);
@@ -57,7 +43,7 @@ public class FaultTests
 	[Fact]
 	public void StoreLoadedAgainDownloadsNoPackBannerOnDisk()
 	{
-		App app = Hub();
+		App app = NewUser();
 		app.Do("tap TabBar/Store");
 		app.Until(() => Rows("PacksScroller") == 3, Net, "packs");
 		app.Do("tap PacksScroller/Viewport/Content#2");
@@ -77,7 +63,7 @@ public class FaultTests
 	[Fact]
 	public void NextThenPreviousFromTheThirdRowPlaysTheSecond()
 	{
-		App app = Hub();
+		App app = NewUser();
 		app.Do("tap TracksScroller/Viewport/Content#2");
 		app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "playing");
 		app.Frames(0.3f);
@@ -91,6 +77,21 @@ public class FaultTests
 	}
 
 	[Fact]
+	public void RepeatAllPlaysTheFirstRowAfterTheLast()
+	{
+		App app = NewUser();
+		app.Do("tap TracksScroller/Viewport/Content#3");
+		app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "playing");
+		app.Frames(0.3f);
+		app.Do("tap MediaPlayer/Bar/Maximise");
+		app.Frames(0.3f);
+		app.Do("tap MediaPlayer/Full/Repeat");
+		Assert.False(App.Active("MediaPlayer/Full/Repeat/One"));
+		Assert.Equal("TIDAL", App.Text("MediaPlayer/Full/Title"));
+		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "NIGHT DRIVE", Net, "the first row after the last");
+	}
+
+	[Fact]
 	public void RecoverPanelAsksForSixLettersAndTakesSeven()
 	{
 		RemxServer.User u;
@@ -99,10 +100,12 @@ public class FaultTests
 		app.Do("tap Profile");
 		app.Do("tap ForgotButton");
 		app.Do("type ResetEmail " + u.username);
-		app.Do("tap ResetButton");
-		app.Until(() => App.Active("ForgotPopup"), what: "reset sent");
+		string mail = Printed(_ => {
+			app.Do("tap ResetButton");
+			app.Until(() => App.Active("ForgotPopup"), what: "reset sent");
+		});
 		app.Do("tap EnterCodeButton");
-		app.Do("type RecoverCode " + App.Server.LastResetCode);
+		app.Do("type RecoverCode " + Regex.Match(mail, "E-mail to " + Regex.Escape(u.username) + ": your REMX password reset code is (\\d+)").Groups[1].Value);
 		foreach (var (password, message) in new[] { ("Ab1cd", "Password must be at least 6 letters"), ("abcdefg1", "Password must contain uppercase and numbers") })
 		{
 			app.Do("type RecoverPassword " + password);
@@ -124,21 +127,17 @@ public class FaultTests
 	{
 		string email = "f" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
 		var app = new App();
-		int posted;
-		lock (App.Server.Posted) posted = App.Server.Posted.Count;
-		app.Do("tap Profile");
-		app.Do("type LoginEmail " + email);
-		app.Do("type LoginPassword Abcdefgh1");
-		app.Do("tap RegisterButton");
-		app.Until(() => App.Active("ProfilePanel"), what: "registered user logged in");
-		Assert.Equal(email, Camera.main.GetComponent<UserModel>().currentUser.Username);
-		Assert.True(App.Active("UnlockPanel"), "unlock panel shown");
-		Assert.Equal("Welcome to REMX", App.Text("UnlockPanel/Title"));
-		Assert.Equal("Create your account", App.Text("UnlockPanel/Description"));
-		app.Until(() => { lock (App.Server.Posted) return App.Server.Posted.Count > posted; }, what: "achievement posted");
-		RemxServer.Achievement sent;
-		lock (App.Server.Posted) sent = App.Server.Posted.Skip(posted).Single();
-		Assert.Equal("register", sent.key);
-		Assert.True(sent.unlocked, "posted as unlocked");
+		Printed(sofar => {
+			app.Do("tap Profile");
+			app.Do("type LoginEmail " + email);
+			app.Do("type LoginPassword Abcdefgh1");
+			app.Do("tap RegisterButton");
+			app.Until(() => App.Active("ProfilePanel"), what: "registered user logged in");
+			Assert.Equal(email, Camera.main.GetComponent<UserModel>().currentUser.Username);
+			Assert.True(App.Active("UnlockPanel"), "unlock panel shown");
+			Assert.Equal("Welcome to REMX", App.Text("UnlockPanel/Title"));
+			Assert.Equal("Create your account", App.Text("UnlockPanel/Description"));
+			app.Until(() => sofar().Contains("Achievement received: register unlocked"), what: "achievement posted unlocked");
+		});
 	}
 }
