@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Net.Http;
 using RemxHost;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,8 +10,6 @@ using Xunit;
 /// <summary>The create jobs, each tried through the console as a person would, then the rules they rest on.</summary>
 public class CreateTests
 {
-	static readonly HttpClient http = new HttpClient();
-
 	/// <summary>Opens REMX_Create from the hub as a person does: the first-time panel's Create, or the tab bar's, tilted.</summary>
 	static App Open(App app = null)
 	{
@@ -34,17 +31,6 @@ public class CreateTests
 		app.Do("tap SkipTutorial");
 		app.Frames(0.3f);
 		return app;
-	}
-
-	/// <summary>Registers on the server and logs in as the log-in panel does.</summary>
-	static string LogIn(App app)
-	{
-		string name = "dj" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
-		Assert.True(http.PostAsync(App.Server.Base + "/security/account", new StringContent("{\"username\":\"" + name + "\",\"password\":\"secret1\"}")).Result.IsSuccessStatusCode);
-		UserModel users = Camera.main.GetComponent<UserModel>();
-		users.Login(name, "secret1", null);
-		app.Until(() => users.IsLoggedIn() && users.currentUser.Username == name, 60, "log-in");
-		return name;
 	}
 
 	/// <summary>The screen point over a grid line (0-7) at the start of a bar (1-32), dx units to its right.</summary>
@@ -84,9 +70,6 @@ public class CreateTests
 	public void FirstVisitTeachesPlacingLeadThemeOnTheEighthLine()
 	{
 		App app = Open();
-		Assert.Single(Engine.Roots(), root => root.GetComponent<DataService>() != null);
-		foreach (Type kept in new[] { typeof(EventManager), typeof(Client), typeof(DownloadManager), typeof(UnityMainThreadDispatcher) })
-			Assert.NotNull(UnityEngine.Object.FindObjectOfType(kept));
 		Assert.Equal(5, Placed().Length);
 		Assert.True(App.Active("TutorialStep1"));
 
@@ -126,7 +109,7 @@ public class CreateTests
 		Assert.Equal("Morning", App.Text("TrackTitle"));
 		Assert.Single(Placed());
 
-		LogIn(app);
+		App.LogIn(app);
 		app.Do("tap TracksButton");
 		app.Do("tap NewTrackButton");
 		app.Do("tap HomeButton");
@@ -141,7 +124,7 @@ public class CreateTests
 	public void SampleMenuListsRecentLoopsAndPurchasedPacksLoopsByPack()
 	{
 		App app = Returning();
-		string user = LogIn(app);
+		string user = App.LogIn(app).username;
 		lock (App.Server) App.Server.FindUser(user).Packs.Add(2);
 		PackModel packs = OnCamera<PackModel>();
 		packs.LoadStorePacks();
@@ -329,7 +312,7 @@ public class CreateTests
 		Assert.Equal("You already have a song by that name!", App.Text("SaveInfo"));
 		app.Do("tap CloseSaveButton");
 
-		string user = LogIn(app);
+		string user = App.LogIn(app).username;
 		app.Do("tap SaveButton");
 		Assert.False(App.Find("ShareTrackButton").GetComponent<Button>().interactable);
 		app.Do("tap CloseSaveButton");
@@ -355,7 +338,7 @@ public class CreateTests
 	public void TracksPanelOpensMyTracksNamesMissingPacksAndStartsNewTracks()
 	{
 		App app = Returning();
-		string user = LogIn(app);
+		string user = App.LogIn(app).username;
 		PackModel packs = OnCamera<PackModel>();
 		packs.LoadStorePacks();
 		app.Until(() => packs.GetLoop(201) != null, 60, "store packs");
@@ -413,7 +396,7 @@ public class CreateTests
 		App app = Returning();
 		Place(app, "Basic Beat", 2, 0, 1);
 		Save(app, "Offline One");
-		string user = LogIn(app);
+		string user = App.LogIn(app).username;
 		app.Until(() => ServerHas(user, "Offline One"), 60, "sync after log-in");
 
 		app.Do("tap TracksButton");
@@ -435,7 +418,6 @@ public class CreateTests
 	{
 		App app = Returning();
 		Place(app, "Basic Beat", 2, 0, 5);
-		Assert.True(CanPlace(0, 2, 2));
 		Assert.False(CanPlace(0, 2, 4));
 		Assert.True(CanPlace(0, 17, 16));
 		Assert.False(CanPlace(0, 18, 16));

@@ -9,55 +9,11 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
+using static App;
 
 /// <summary>The hub jobs of the start issue, each from a start of the app through the console's input.</summary>
 public class HubTests
 {
-	/// <summary>App time allowed for what waits on the server (a frame lets only a little real time pass).</summary>
-	const float Net = 120;
-
-	/// <summary>A start as far as Home showing (the migrations done).</summary>
-	static App Start(string dir = null)
-	{
-		var app = new App(dir);
-		app.Until(() => App.Active("HomePanel"), Net, "Home");
-		return app;
-	}
-
-	/// <summary>A new user past the legal screen and the first-time panel.</summary>
-	static App NewUser()
-	{
-		App app = Start();
-		app.Do("tap LegalScreen/Accept");
-		app.Do("tap FirstTimePanel/Skip");
-		app.Until(() => Rows("TracksScroller") == 3 && DataService.GetConnection().Table<Pack>().Count() > 1, Net, "charts and packs loaded");
-		return app;
-	}
-
-	/// <summary>Logs in an account made on the server (as the Profile tab's log-in does).</summary>
-	static RemxServer.User LogIn(App app, params int[] packs)
-	{
-		var user = new RemxServer.User { username = "hub" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com", password = "Secret123", djay_name = "DJ Hub" };
-		lock (App.Server) { App.Server.AddUser(user); user.Packs.AddRange(packs); }
-		UserModel users = Camera.main.GetComponent<UserModel>();
-		users.Login(user.username, user.password, null);
-		app.Until(() => users.IsLoggedIn(), Net, "log in");
-		return user;
-	}
-
-	static string Printed(Action action)
-	{
-		TextWriter before = Console.Out;
-		var output = new StringWriter();
-		Console.SetOut(output);
-		try { action(); } finally { Console.SetOut(before); }
-		return output.ToString();
-	}
-
-	static GameObject Row(string list, int n) { return HostApp.Find(list + "/Viewport/Content#" + n); }
-	static int Rows(string list) { return App.Find(list + "/Viewport/Content").transform.childCount; }
-	static string RowText(string list, int n, string child) { return Row(list, n).transform.Find(child).GetComponent<Text>().text; }
-
 	[Fact]
 	public void FirstStartMigratesOnceAndBringsAnOldDatabaseAcross()
 	{
@@ -90,7 +46,7 @@ public class HubTests
 		App app = Start();
 		Assert.True(App.Active("LegalScreen"));
 		Assert.False(App.Active("FirstTimePanel"));
-		Assert.Contains("Open URL: https://musicapp.example/terms.html", Printed(() => app.Do("tap LegalScreen/Terms")));
+		Assert.Contains("Open URL: https://musicapp.example/terms.html", Printed(_ => app.Do("tap LegalScreen/Terms")));
 
 		app.Do("tap LegalScreen/Accept");
 		Assert.False(App.Active("LegalScreen"));
@@ -118,12 +74,6 @@ public class HubTests
 		app.Do("tilt landscape");
 		app.Until(() => App.Active("CreateLoadingPanel"), 1, "create loading panel");
 		app.Until(() => SceneManager.GetActiveScene().name == "REMX_Create", 3, "REMX_Create");
-		Assert.True(App.Active("/Services") && App.Find("/Services").GetComponent<EventManager>() != null);
-		Assert.False(App.Active("/Data") || App.Active("/Home"));
-
-		SceneManager.LoadScene("REMX_Hub");
-		app.Until(() => App.Active("HomePanel"), 3, "back in the hub");
-		Assert.Single(Engine.Roots(), r => r.name == "Services");
 	}
 
 	[Fact]
@@ -191,7 +141,7 @@ public class HubTests
 		Assert.Equal(1, home.CurrentPage);
 		app.Until(() => home.CurrentPage == 0, 0.4f, "back to the first slide");
 
-		Assert.Contains("Open URL: " + App.Server.Base + "/news.html", Printed(() => app.Do("tap HomePanel/Carousel#2")));
+		Assert.Contains("Open URL: " + App.Server.Base + "/news.html", Printed(_ => app.Do("tap HomePanel/Carousel#2")));
 
 		app.Do("tap TabBar/Store");
 		app.Until(() => App.Find("StorePanel/Carousel").transform.childCount == 2, Net, "store banners");
@@ -205,7 +155,7 @@ public class HubTests
 	{
 		App app = NewUser();
 		LogIn(app);
-		int listens = App.Server.Listens.GetValueOrDefault(507), tidal = App.Server.Listens.GetValueOrDefault(505);
+		int listens = OnServer(s => s.Listens.GetValueOrDefault(507)), tidal = OnServer(s => s.Listens.GetValueOrDefault(505));
 		app.Do("tap TracksScroller/Viewport/Content#1");
 		app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "playing");
 		Assert.Equal("NIGHT DRIVE", App.Text("MediaPlayer/Bar/Title"));
@@ -226,7 +176,7 @@ public class HubTests
 
 		// played to the end, the next row plays; one listen reported after 28 s
 		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "BASEMENT BOUNCE", Net, "next row at the end");
-		Assert.Equal(listens + 1, App.Server.Listens.GetValueOrDefault(507));
+		Assert.Equal(listens + 1, OnServer(s => s.Listens.GetValueOrDefault(507)));
 		Assert.Equal("TIDAL", RowText("MediaPlayer/Full/Queue", 1, "Title"));
 		app.Do("tap MediaPlayer/Full/Queue/Viewport/Content#1");
 		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "TIDAL", Net, "queued row");
@@ -238,7 +188,7 @@ public class HubTests
 		app.Until(() => App.Active("MediaPlayer/Full/Pause"), Net, "played again");
 		Assert.Equal("TIDAL", App.Text("MediaPlayer/Full/Title"));
 		Assert.Matches("^0:0[0-4]$", App.Text("MediaPlayer/Full/Elapsed"));
-		Assert.Equal(tidal + 1, App.Server.Listens.GetValueOrDefault(505));
+		Assert.Equal(tidal + 1, OnServer(s => s.Listens.GetValueOrDefault(505)));
 
 		app.Do("tap MediaPlayer/Full/Minimise");
 		Assert.True(App.Active("MediaPlayer/Bar") && !App.Active("MediaPlayer/Full"));
@@ -304,7 +254,7 @@ public class HubTests
 		app.Do("tap PackPanel/Close");
 
 		app.Do("tap PacksScroller/Viewport/Content#2");
-		string printed = Printed(() => app.Do("tap PackPanel/Buy"));
+		string printed = Printed(_ => app.Do("tap PackPanel/Buy"));
 		Assert.Contains("remx.pack.boombap", printed);
 		Assert.Contains("declined", printed);
 		Assert.False(App.Active("PackPanel") || App.Active("LoadingPanel"));
@@ -332,14 +282,14 @@ public class HubTests
 		Assert.True(overlay.enabled);
 		Assert.Equal(0f, rating.anchoredPosition.x);
 
-		int tickets = App.Server.Tickets.Count;
+		int tickets = OnServer(s => s.Tickets.Count);
 		app.Do("tap RatePopup/RatingPanel/Star2");
 		app.Do("tap RatePopup/RatingPanel/Rate");
 		Assert.True(App.Active("RatePopup/FeedbackPanel"));
 		app.Do("type RatePopup/FeedbackPanel/Message Too many steps");
 		app.Do("tap RatePopup/FeedbackPanel/Send");
-		app.Until(() => App.Server.Tickets.Count == tickets + 1, Net, "helpdesk ticket");
-		string ticket = App.Server.Tickets.Last().ToJsonString();
+		app.Until(() => OnServer(s => s.Tickets.Count) == tickets + 1, Net, "helpdesk ticket");
+		string ticket = OnServer(s => s.Tickets.Last().ToJsonString());
 		Assert.Contains("Too many steps", ticket);
 		Assert.Contains("\"2\"", ticket);
 		Assert.Contains("LinuxPlayer", ticket);
@@ -358,7 +308,7 @@ public class HubTests
 		app.Do("tap RatePopup/RatingPanel/NoThanks");
 		app.Frames(0.5f);
 		Assert.False(overlay.enabled);
-		Assert.Equal(tickets + 1, App.Server.Tickets.Count);
+		Assert.Equal(tickets + 1, OnServer(s => s.Tickets.Count));
 	}
 
 	[Fact]

@@ -41,8 +41,6 @@ public class ProfileTests
 		return app;
 	}
 
-	static int Cells(string list) { return App.Find(list + "/Viewport/Content").transform.childCount; }
-
 	[Fact]
 	public void Job10_RegisterShowsEachMessage()
 	{
@@ -91,10 +89,9 @@ public class ProfileTests
 
 		app.Do("tap SettingsButton");
 		app.Do("tap LogoutButton");
-		Facebook.Unity.FB.TestUserId = Guid.NewGuid().ToString("N");
 		app.Do("tap FacebookButton");
 		app.Until(() => App.Active("ProfilePanel"), what: "Facebook log-in");
-		Assert.Equal(Facebook.Unity.FB.TestUserId + "@facebook.example", Camera.main.GetComponent<UserModel>().currentUser.Username);
+		Assert.Equal("1001@facebook.example", Camera.main.GetComponent<UserModel>().currentUser.Username);
 	}
 
 	[Fact]
@@ -121,19 +118,19 @@ public class ProfileTests
 		lock (App.Server) u.Packs.Add(2);
 		LogIn(app, u);
 		Assert.Equal("DJ Pixel", App.Text("ProfilePanel/DjName"));
-		app.Until(() => Cells("TracksScroller") == 1, what: "my tracks");
+		app.Until(() => App.Rows("TracksScroller") == 1, what: "my tracks");
 		lock (App.Server) App.Server.SaveTrack(u, new RemxServer.Track { title = "Second Wind", length = 10 });
 		app.Frames(5.5f);
 		app.Do("pull TracksScroller");
-		app.Until(() => Cells("TracksScroller") == 2, what: "tracks reloaded");
+		app.Until(() => App.Rows("TracksScroller") == 2, what: "tracks reloaded");
 
 		app.Do("tap PacksTab");
 		app.Until(() => App.Active("PacksScroller"));
-		app.Until(() => Cells("PacksScroller") == 2, what: "my packs");
+		app.Until(() => App.Rows("PacksScroller") == 2, what: "my packs");
 		lock (App.Server) u.Packs.Add(3);
 		app.Frames(5.5f);
 		app.Do("pull PacksScroller");
-		app.Until(() => Cells("PacksScroller") == 3, what: "packs reloaded");
+		app.Until(() => App.Rows("PacksScroller") == 3, what: "packs reloaded");
 	}
 
 	[Fact]
@@ -162,7 +159,7 @@ public class ProfileTests
 	{
 		var u = NewUser("", "Drop Me", "Keep Me");
 		var app = Profile(u);
-		app.Until(() => Cells("TracksScroller") == 2, what: "my tracks");
+		app.Until(() => App.Rows("TracksScroller") == 2, what: "my tracks");
 		app.Frames(1f);
 		Assert.Equal("DROP ME", App.Text("TrackCell(Clone)/DetailsPanel/Title"));
 		RectTransform sheet = App.Find("TrackCell(Clone)/ActionSheet").GetComponent<RectTransform>();
@@ -173,11 +170,11 @@ public class ProfileTests
 		app.Frames(0.2f);
 		Assert.Equal(144f, sheet.anchoredPosition.x);
 
-		int dropped = App.Server.Tracks.First(t => t.title == "Drop Me").id;
+		int dropped = App.OnServer(s => s.Tracks.First(t => t.title == "Drop Me").id);
 		app.Do("tap TrackCell(Clone)/ActionSheet/DeleteButton");
-		app.Until(() => !App.Server.Tracks.Any(t => t.id == dropped), what: "deleted on the server");
+		app.Until(() => !App.OnServer(s => s.Tracks.Any(t => t.id == dropped)), what: "deleted on the server");
 		Assert.False(Camera.main.GetComponent<TrackModel>().TrackExists(dropped));
-		Assert.Equal(1, Cells("TracksScroller"));
+		Assert.Equal(1, App.Rows("TracksScroller"));
 
 		app.Do("tap TrackCell(Clone)/ActionSheet/EditButton");
 		app.Until(() => SceneManager.GetActiveScene().name == "REMX_Create", what: "create opened");
@@ -220,7 +217,7 @@ public class ProfileTests
 	{
 		var u = NewUser("", "One");
 		var app = Profile(u);
-		app.Until(() => Cells("TracksScroller") == 1, what: "my tracks");
+		app.Until(() => App.Rows("TracksScroller") == 1, what: "my tracks");
 		lock (App.Server)
 		{
 			foreach (string token in App.Server.Tokens.Where(t => t.Value == u.id).Select(t => t.Key).ToList()) App.Server.Tokens.Remove(token);
@@ -228,8 +225,8 @@ public class ProfileTests
 		}
 		app.Frames(5.5f);
 		app.Do("pull TracksScroller");
-		app.Until(() => Cells("TracksScroller") == 2, what: "tracks reloaded with a refreshed token");
-		Assert.Contains(App.Server.Tokens, t => t.Value == u.id);
+		app.Until(() => App.Rows("TracksScroller") == 2, what: "tracks reloaded with a refreshed token");
+		Assert.True(App.OnServer(s => s.Tokens.ContainsValue(u.id)), "a new token issued");
 
 		lock (App.Server)
 		{

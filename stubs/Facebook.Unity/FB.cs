@@ -1,4 +1,4 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): Init succeeds, log-in gives the token "fb-<FB.TestUserId>" that the server stand-in accepts, app events are printed.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): Init succeeds, log-in gives the token "fb-1001" (one Facebook user) that the server stand-in accepts, app events are printed.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -36,9 +36,6 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
-		/// <summary>The user who signs in; null or empty makes the log-in come back cancelled.</summary>
-		public static string TestUserId = "1001";
-
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
@@ -52,8 +49,7 @@ namespace Facebook.Unity
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
-			var result = new LoginResult { Cancelled = string.IsNullOrEmpty(TestUserId) };
-			if (!result.Cancelled) result.AccessToken = AccessToken.CurrentAccessToken = new AccessToken("fb-" + TestUserId, TestUserId);
+			var result = new LoginResult { AccessToken = AccessToken.CurrentAccessToken = new AccessToken("fb-1001", "1001") };
 			callback?.Invoke(result);
 		}
 

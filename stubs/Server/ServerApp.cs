@@ -220,8 +220,8 @@ namespace RemxServer
             api("POST", "/achievements", (c, body) => {
                 var a = Parse<Achievement>(body);
                 if (a == null) return Error(400, "invalid achievement");
-                store.Posted.Add(a);
                 var u = bearer(c);
+                Console.WriteLine("Achievement received: " + a.key + (a.unlocked ? " unlocked" : " locked") + (u == null ? "" : " by " + u.username));
                 if (u != null && a.unlocked) u.Unlocked.Add(a.key);
                 return Ok(a);
             });

@@ -84,14 +84,11 @@ namespace RemxServer
         public Charts Charts = new Charts();
         public List<Feature> Features = new List<Feature>();
         public List<Achievement> Achievements = new List<Achievement>();
-        /// <summary>Achievements as the app posted them.</summary>
-        public List<Achievement> Posted = new List<Achievement>();
         public List<User> Users = new List<User>();
         /// <summary>Access token to user id, and refresh token to user id.</summary>
         public Dictionary<string, int> Tokens = new Dictionary<string, int>(), Refresh = new Dictionary<string, int>();
-        /// <summary>Reset code to user id; LastResetCode is the code of the last e-mail printed.</summary>
+        /// <summary>Reset code to user id.</summary>
         public Dictionary<string, int> ResetCodes = new Dictionary<string, int>();
-        public string LastResetCode;
         public List<Track> Tracks = new List<Track>();
         public Dictionary<int, int> Listens = new Dictionary<int, int>();
         public List<JsonObject> Tickets = new List<JsonObject>();
@@ -142,7 +139,7 @@ namespace RemxServer
         {
             string code = random.Next(100000, 1000000).ToString();
             ResetCodes[code] = u.id;
-            return LastResetCode = code;
+            return code;
         }
 
         public Track SaveTrack(User u, Track t)
