@@ -341,7 +341,10 @@ public class TrackModel : MonoBehaviour {
     dbConn.RunInTransaction(() =>
     {
       dbConn.Delete(track);
-      if (oldTrack != null) dbConn.Delete(oldTrack);
+      if (oldTrack != null) {
+        dbConn.Delete(oldTrack);
+        track.LocalId = oldTrack.LocalId;
+      }
 
       track.ArtistId = track.artist.Id;
       dbConn.InsertOrReplace(track);

@@ -329,6 +329,25 @@ public class CreateTests
 		Assert.True(ServerHas(user, "Big Tune V2"));
 	}
 
+	[Fact]
+	public void TrackSavedLoggedInComesBackOnTheNextVisitAndSavesInPlace()
+	{
+		App app = Returning();
+		string user = App.LogIn(app).username;
+		Place(app, "Basic Beat", 2, 0, 1);
+		Place(app, "Long Rhythm", 16, 1, 1);
+		Save(app, "Night");
+		app.Until(() => !App.Active("SavePanel") && ServerHas(user, "Night"), 60, "saved and sent");
+		app.Do("tap HomeButton");
+		app.Frames(0.6f);
+		Open(app);
+		Assert.Equal("Night", App.Text("TrackTitle"));
+		Assert.Equal(2, Placed().Length);
+		Save(app, "Night");
+		app.Until(() => !App.Active("SavePanel"), 60, "saved again");
+		Assert.Equal(1, App.OnServer(s => s.Tracks.Count(t => t.title == "Night" && t.authorId == s.FindUser(user).id)));
+	}
+
 	static bool ServerHas(string user, string title)
 	{
 		lock (App.Server) return App.Server.Tracks.Any(t => t.title == title && t.authorId == App.Server.FindUser(user).id);
