@@ -292,15 +292,18 @@ public class HubTests
 		string ticket = OnServer(s => s.Tickets.Last().ToJsonString());
 		Assert.Contains("Too many steps", ticket);
 		Assert.Contains("\"2\"", ticket);
-		Assert.Contains("LinuxPlayer", ticket);
+		Assert.Contains("Android", ticket);
 		Assert.Contains(Application.version, ticket);
 		Assert.False(overlay.enabled || App.Active("RatePopup/FeedbackPanel"));
 		Assert.True(user.has_rated);
 
 		EventManager.TriggerEvent("rateapp.show");
-		app.Do("tap RatePopup/RatingPanel/Star4");
-		app.Do("tap RatePopup/RatingPanel/Rate");
-		app.Frames(0.5f);
+		string printed = Printed(_ => {
+			app.Do("tap RatePopup/RatingPanel/Star4");
+			app.Do("tap RatePopup/RatingPanel/Rate");
+			app.Frames(0.5f);
+		});
+		Assert.Contains("Open URL: market://details?id=", printed);
 		Assert.False(overlay.enabled);
 		Assert.Equal(456f, rating.anchoredPosition.x);
 

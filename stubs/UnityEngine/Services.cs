@@ -70,7 +70,7 @@ namespace UnityEngine
 		public static string dataPath;
 		public static string streamingAssetsPath;
 		public static string version = "1.0.5";
-		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static int targetFrameRate;
 		public static bool runInBackground;
 		public static bool isQuitting { get; private set; }
