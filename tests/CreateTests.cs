@@ -247,6 +247,8 @@ public class CreateTests
 		Assert.Equal("00:01", App.Text("PlayTime"));
 
 		app.Do("tap PlayButton");
+		// the clip resumes at the play-head's time into the sample (TrackPlay counts 22,050 samples a second)
+		Assert.Equal(OnCamera<PlayAudioController>().currentTimecodeInSong - a.timeOfNextSample, a.GetComponent<AudioSource>().time, 0.06);
 		app.Frames(9f);
 		Assert.True(App.Active("PauseButton"));
 		app.Frames(1f);

@@ -10,7 +10,7 @@ namespace RemxServer
 {
     public static class Media
     {
-        public const int Rate = 44100;
+        public const int Rate = 22050;
         static readonly ConcurrentDictionary<string, byte[]> cache = new ConcurrentDictionary<string, byte[]>();
 
         public static byte[] Png(int width, int height)
@@ -48,7 +48,7 @@ namespace RemxServer
             s.Write(b);
         }
 
-        /// <summary>Mono 44.1 kHz silence whose Ogg length (last granule position) is the given duration.</summary>
+        /// <summary>Mono 22.05 kHz silence whose Ogg length (last granule position) is the given duration.</summary>
         public static byte[] Ogg(double seconds)
         {
             return cache.GetOrAdd("ogg " + seconds.ToString("R"), _ => {
