@@ -133,7 +133,7 @@ namespace RemxHost
 			pointer = pointer ?? new PointerEventData();
 			pointer.delta = delta;
 			pointer.position = screen;
-			pointer.pointerCurrentRaycast = new RaycastResult { gameObject = target, worldPosition = world };
+			pointer.pointerCurrentRaycast = new RaycastResult { worldPosition = world };
 			if (what == "press")
 			{
 				pressed = target;

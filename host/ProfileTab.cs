@@ -16,8 +16,8 @@ namespace RemxHost
 
 			GameObject login = Ui.Node(panel.transform, "LoginPanel");
 			var loginCtrl = login.AddComponent<LoginController>();
-			loginCtrl.usernameLoginField = Ui.Field(login.transform, "LoginEmail", InputField.ContentType.EmailAddress);
-			loginCtrl.passwordLoginField = Ui.Field(login.transform, "LoginPassword", InputField.ContentType.Password);
+			loginCtrl.usernameLoginField = Ui.Field(login.transform, "LoginEmail");
+			loginCtrl.passwordLoginField = Ui.Field(login.transform, "LoginPassword");
 			loginCtrl.errorText = Ui.Label(login.transform, "LoginError", "", false);
 			Ui.Button(login.transform, "LoginButton", loginCtrl, "Login");
 			Ui.Button(login.transform, "RegisterButton", loginCtrl, "RegisterButtonTapped");
@@ -43,7 +43,7 @@ namespace RemxHost
 			profileCtrl.restorePurchaseButton = Ui.Button(profile.transform, "RestorePurchaseButton", camera.GetComponent<IAPManagerScript>(), "RestorePurchases");
 
 			account.forgotPanel = Ui.Node(panel.transform, "ForgotPanel", false);
-			account.resetEmailField = Ui.Field(account.forgotPanel.transform, "ResetEmail", InputField.ContentType.EmailAddress);
+			account.resetEmailField = Ui.Field(account.forgotPanel.transform, "ResetEmail");
 			Ui.Button(account.forgotPanel.transform, "ResetButton", account, "ResetPassword");
 			Ui.Button(account.forgotPanel.transform, "ForgotBackButton", account, "LoginButtonTapped");
 			account.forgotPopup = Ui.Node(account.forgotPanel.transform, "ForgotPopup", false);
@@ -52,7 +52,7 @@ namespace RemxHost
 
 			account.recoverPanel = Ui.Node(panel.transform, "RecoverPanel", false);
 			account.recoverCodeInput = Ui.Field(account.recoverPanel.transform, "RecoverCode");
-			account.recoverPasswordInput = Ui.Field(account.recoverPanel.transform, "RecoverPassword", InputField.ContentType.Password);
+			account.recoverPasswordInput = Ui.Field(account.recoverPanel.transform, "RecoverPassword");
 			account.errorText = Ui.Label(account.recoverPanel.transform, "RecoverError", "", false);
 			Ui.Button(account.recoverPanel.transform, "UpdatePasswordButton", account, "UpdatePassword");
 			Ui.Button(account.recoverPanel.transform, "RecoverBackButton", account, "LoginButtonTapped");
@@ -62,9 +62,9 @@ namespace RemxHost
 			settings.mainCanvas = mainCanvas;
 			settings.dJName = Ui.Field(settingsPanel.transform, "SettingsDjName");
 			settings.djNameError = Ui.Label(settingsPanel.transform, "DjNameError", "Please enter a DJ name without bad language", false);
-			settings.emailAddress = Ui.Field(settingsPanel.transform, "SettingsEmail", InputField.ContentType.EmailAddress);
+			settings.emailAddress = Ui.Field(settingsPanel.transform, "SettingsEmail");
 			settings.emailError = Ui.Label(settingsPanel.transform, "EmailError", "Please enter your email", false);
-			settings.password = Ui.Field(settingsPanel.transform, "SettingsPassword", InputField.ContentType.Password);
+			settings.password = Ui.Field(settingsPanel.transform, "SettingsPassword");
 			settings.passwordError = Ui.Label(settingsPanel.transform, "PasswordError", "Password must be at least 6 letters with uppercase and numbers", false);
 			settings.generalError = Ui.Label(settingsPanel.transform, "GeneralError", "Sorry, your details could not be saved", false);
 			Ui.Button(settingsPanel.transform, "UpdateButton", settings, "UpdateButtonTapped");

@@ -58,11 +58,11 @@ namespace RemxHost
 			return button;
 		}
 
-		public static GameObject Field(Transform parent, string name, InputField.ContentType type = InputField.ContentType.Standard)
+		public static GameObject Field(Transform parent, string name)
 		{
 			var go = Node(parent, name);
 			go.AddComponent<Image>();
-			go.AddComponent<InputField>().contentType = type;
+			go.AddComponent<InputField>();
 			return go;
 		}
 

@@ -8,7 +8,6 @@ namespace UnityEngine.EventSystems
 	public interface IEventSystemHandler { }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
@@ -17,23 +16,18 @@ namespace UnityEngine.EventSystems
 
 	public struct RaycastResult
 	{
-		public GameObject gameObject;
 		public Vector3 worldPosition;
 	}
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left, Right, Middle }
 		public Vector2 position;
 		public Vector2 delta;
 		public Vector2 pressPosition;
-		public InputButton button;
-		public int clickCount;
-		public GameObject pointerPress;
 		public RaycastResult pointerCurrentRaycast;
 	}
 
-	public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag }
+	public enum EventTriggerType { PointerDown, PointerUp, Drag, BeginDrag, EndDrag }
 
 	/// <summary>Event triggers as a scene file wires them: a list of entries, each an event type and its callback.</summary>
 	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler, IEndDragHandler, IBeginDragHandler

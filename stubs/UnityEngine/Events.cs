@@ -6,7 +6,6 @@ using System.Linq;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
 
 	/// <summary>Run-time listeners, and persistent calls as a scene file wires them: a target object, a method name and
 	/// fixed arguments, copied with their targets mapped when an object tree is instantiated.</summary>
@@ -46,18 +45,13 @@ namespace UnityEngine.Events
 		List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke() { InvokePersistent(null, false); foreach (UnityAction a in listeners.ToList()) a(); }
 		protected override void CopyListeners() { listeners = listeners.ToList(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
 	{
-		List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke(T0 arg0) { InvokePersistent(arg0, true); foreach (UnityAction<T0> a in listeners.ToList()) a(arg0); }
-		protected override void CopyListeners() { listeners = listeners.ToList(); }
+		public void Invoke(T0 arg0) { InvokePersistent(arg0, true); }
+		protected override void CopyListeners() { }
 	}
 }

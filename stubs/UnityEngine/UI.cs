@@ -9,7 +9,7 @@ namespace UnityEngine
 	public class RectTransform : Transform
 	{
 		public enum Axis { Horizontal, Vertical }
-		public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f);
+		public Vector2 pivot = new Vector2(0.5f, 0.5f);
 		/// <summary>The local position's x and y (anchors at the parent's centre).</summary>
 		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
 		public Vector2 sizeDelta;
@@ -48,8 +48,6 @@ namespace UnityEngine.UI
 	public class Graphic : MonoBehaviour
 	{
 		public Color color = Color.white;
-		public bool raycastTarget = true;
-		public Material material = new Material();
 		protected virtual void Awake() { }
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color.a = alpha; }
 	}
@@ -57,7 +55,6 @@ namespace UnityEngine.UI
 	public class Image : Graphic
 	{
 		public Sprite sprite;
-		public float fillAmount = 1f;
 	}
 
 	public class RawImage : Graphic
@@ -69,7 +66,6 @@ namespace UnityEngine.UI
 	public class Text : Graphic
 	{
 		public string text = "";
-		public int fontSize = 14;
 	}
 
 	public class Selectable : MonoBehaviour
@@ -93,13 +89,8 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 		public class OnChangeEvent : UnityEvent<string> { }
-		public class SubmitEvent : UnityEvent<string> { }
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
-		public SubmitEvent onEndEdit = new SubmitEvent();
-		public ContentType contentType;
-		public int characterLimit;
 		string value = "";
 
 		public string text
@@ -119,7 +110,6 @@ namespace UnityEngine.UI
 	{
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public RectTransform content;
-		public bool horizontal, vertical = true;
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		float normalized = 1f;
 
@@ -139,7 +129,7 @@ namespace UnityEngine.UI
 
 	public class LayoutElement : MonoBehaviour
 	{
-		public float preferredHeight = -1, preferredWidth = -1, minHeight = -1, minWidth = -1;
+		public float preferredHeight = -1;
 	}
 
 	/// <summary>Stacks the active children top down by their preferred (else laid-out) heights.</summary>
