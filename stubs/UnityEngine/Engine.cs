@@ -15,7 +15,7 @@ namespace UnityEngine
 		static readonly List<GameObject> objects = new List<GameObject>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
-		static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
+		static readonly List<Object> pendingDestroy = new List<Object>();
 		static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
 		static int building;
 		static string pendingScene;
@@ -103,12 +103,10 @@ namespace UnityEngine
 			RunInvokes();
 			RunCoroutines();
 			FrameTick?.Invoke();
-			foreach (Behaviour b in Behaviours().Where(b => b.started))
-				if (b.isActiveAndEnabled) Call(b, "LateUpdate");
-			foreach (var entry in pendingDestroy.Where(p => p.Value <= Time.time).ToList())
+			foreach (Object obj in pendingDestroy.ToList())
 			{
-				pendingDestroy.Remove(entry);
-				DestroyNow(entry.Key);
+				pendingDestroy.Remove(obj);
+				DestroyNow(obj);
 			}
 			Input.EndFrame();
 		}
@@ -182,10 +180,10 @@ namespace UnityEngine
 			if (b.enabled) Wake(b); else Sleep(b);
 		}
 
-		internal static void Destroy(Object obj, float delay)
+		internal static void Destroy(Object obj)
 		{
 			if (obj is null || obj.destroyed) return;
-			pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+			pendingDestroy.Add(obj);
 		}
 
 		static void DestroyNow(Object obj)
@@ -201,7 +199,6 @@ namespace UnityEngine
 			else if (obj is Component c)
 			{
 				if (c is Behaviour b) Sleep(b);
-				if (c is Behaviour bd && bd.awakeCalled) Call(bd, "OnDestroy");
 				c.destroyed = true;
 				c.gameObject.components.Remove(c);
 			}
@@ -209,11 +206,7 @@ namespace UnityEngine
 
 		static void DestroyTree(GameObject go)
 		{
-			foreach (Component c in go.components.ToList())
-			{
-				if (c is Behaviour b && b.awakeCalled) Call(b, "OnDestroy");
-				c.destroyed = true;
-			}
+			foreach (Component c in go.components) c.destroyed = true;
 			go.destroyed = true;
 			objects.Remove(go);
 			foreach (Transform child in go.transform.children.ToList()) DestroyTree(child.gameObject);
@@ -237,9 +230,7 @@ namespace UnityEngine
 		static void Call(Component c, string name)
 		{
 			MethodInfo m = FindMethod(c.GetType(), name, 0);
-			if (m == null) return;
-			object result = Invoke(c, m, null);
-			if (result is IEnumerator routine && c is MonoBehaviour mb) StartCoroutine(mb, routine);
+			if (m != null) Invoke(c, m, null);
 		}
 
 		internal static void SendMessageTo(Component c, string name, object arg)
@@ -271,11 +262,6 @@ namespace UnityEngine
 			invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invokes.Any(i => i.target == (object)target && i.method == method);
-		}
-
 		static void RunInvokes()
 		{
 			foreach (InvokeEntry entry in invokes.ToList())
@@ -298,8 +284,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine { owner = owner };
-			co.stack.Push(routine);
+			Coroutine co = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(co);
 			Step(co);
 			return co;
@@ -323,33 +308,24 @@ namespace UnityEngine
 
 		static void Step(Coroutine co)
 		{
-			while (co.stack.Count > 0)
+			bool more;
+			try { more = co.routine.MoveNext(); }
+			catch (Exception e)
 			{
-				IEnumerator top = co.stack.Peek();
-				bool more;
-				try { more = top.MoveNext(); }
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-					co.stack.Clear();
-					break;
-				}
-				if (co.stopped) return;
-				if (!more) { co.stack.Pop(); continue; }
-				object yielded = top.Current;
-				if (yielded is IEnumerator nested && !(yielded is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
-				co.wait = yielded;
-				co.waitStart = Time.time;
-				return;
+				Debug.LogException(e);
+				more = false;
 			}
-			co.finished = true;
+			if (co.stopped) return;
+			if (!more) { co.finished = true; return; }
+			co.wait = co.routine.Current;
+			co.waitStart = Time.time;
 		}
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour owner;
-		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal IEnumerator routine;
 		internal object wait;
 		internal float waitStart;
 		internal bool stopped, finished;
@@ -361,7 +337,6 @@ namespace UnityEngine
 				case WaitForSeconds w: return Time.time - waitStart < w.seconds;
 				case CustomYieldInstruction c: return c.keepWaiting;
 				case AsyncOperation a: return !a.isDone;
-				case Coroutine other: return !(other.finished || other.stopped);
 				default: return false;
 			}
 		}
@@ -375,14 +350,9 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
 	}
 
 	public sealed class WaitUntil : CustomYieldInstruction
