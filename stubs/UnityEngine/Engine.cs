@@ -155,7 +155,6 @@ namespace UnityEngine
 		static void Activate(GameObject go)
 		{
 			if (!go.activeInHierarchy) return;
-			go.awakened = true;
 			foreach (Behaviour b in go.components.OfType<Behaviour>().ToList()) if (!b.destroyed) Wake(b);
 			foreach (Transform child in go.transform.children.ToList()) Activate(child.gameObject);
 		}

@@ -43,22 +43,6 @@ namespace UnityEngine
 			Engine.ActiveChanged(gameObject, was);
 		}
 
-		public void SetAsFirstSibling()
-		{
-			if (parentT == null) return;
-			parentT.children.Remove(this);
-			parentT.children.Insert(0, this);
-		}
-
-		public void SetAsLastSibling()
-		{
-			if (parentT == null) return;
-			parentT.children.Remove(this);
-			parentT.children.Add(this);
-		}
-
-		public int GetSiblingIndex() { return parentT == null ? 0 : parentT.children.IndexOf(this); }
-
 		public Transform Find(string path)
 		{
 			Transform t = this;
@@ -76,7 +60,7 @@ namespace UnityEngine
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo) { position = position + translation; }
 
-		public new T GetComponentInChildren<T>()
+		public T GetComponentInChildren<T>()
 		{
 			T own = gameObject.GetComponent<T>();
 			if (own != null) return own;
