@@ -36,11 +36,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			using (JsonDocument doc = JsonDocument.Parse(json)) Fill(objectToOverwrite, doc.RootElement);
-		}
-
 		static IEnumerable<FieldInfo> Fields(Type type)
 		{
 			return type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)

@@ -7,9 +7,9 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public enum AudioType { UNKNOWN = 0, OGGVORBIS = 14, MPEG = 13, WAV = 20 }
+	public enum AudioType { OGGVORBIS = 14 }
 	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-	public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+	public enum FFTWindow { Hamming }
 
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
@@ -54,7 +54,6 @@ namespace UnityEngine
 		public bool isDone { get { return done; } }
 		public override bool keepWaiting { get { return !done; } }
 		public byte[] bytes { get { return data; } }
-		public string text { get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); } }
 		public string error { get { return failure; } }
 
 		public void LoadImageIntoTexture(Texture2D texture)
@@ -67,7 +66,6 @@ namespace UnityEngine
 		}
 
 		public AudioClip GetAudioClip() { return new AudioClip(this); }
-		public AudioClip GetAudioClip(bool threeD) { return new AudioClip(this); }
 		public AudioClip GetAudioClip(bool threeD, bool stream) { return new AudioClip(this); }
 		public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) { return new AudioClip(this); }
 
@@ -94,14 +92,6 @@ namespace UnityEngine
 
 		internal AudioClip(WWW source) { this.source = source; name = Path.GetFileNameWithoutExtension(source.url); }
 
-		/// <summary>A clip of a given length, as the host or tests make one.</summary>
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-		{
-			return new AudioClip(null) { name = name, state = AudioDataLoadState.Loaded, rate = frequency, seconds = (float)lengthSamples / frequency };
-		}
-
-		AudioClip(object none) { }
-
 		public AudioDataLoadState loadState
 		{
 			get
@@ -125,18 +115,12 @@ namespace UnityEngine
 
 		public float length { get { return loadState == AudioDataLoadState.Loaded ? seconds : 0f; } }
 		public int frequency { get { return rate; } }
-		public int samples { get { return (int)(length * rate); } }
-		public int channels { get { return 2; } }
 	}
 
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
 		public bool loop;
-		public bool playOnAwake;
-		public float volume = 1f;
-		public float pitch = 1f;
-		public bool mute;
 		float position;
 		bool playing;
 
@@ -156,7 +140,6 @@ namespace UnityEngine
 
 		public void Play() { if (clip != null) playing = true; }
 		public void Pause() { playing = false; }
-		public void UnPause() { if (clip != null) playing = true; }
 		public void Stop() { playing = false; position = 0f; }
 
 		void Update()

@@ -6,10 +6,8 @@ namespace UnityEngine
 {
 	public sealed class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 
 		public static Camera main
 		{
@@ -36,27 +34,24 @@ namespace UnityEngine
 			return new Vector3((w.x - c.x) / unit + Screen.width / 2f, (w.y - c.y) / unit + Screen.height / 2f, w.z - c.z);
 		}
 
-		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), new Vector3(0, 0, 1)); }
+		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane))); }
 	}
 
 	public struct Ray
 	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction; }
+		public Vector3 origin;
+		public Ray(Vector3 origin) { this.origin = origin; }
 	}
 
 	public struct RaycastHit
 	{
 		public Vector3 point;
-		public float distance;
 		public Collider collider;
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 	}
 
 	public class BoxCollider : Collider
@@ -83,7 +78,7 @@ namespace UnityEngine
 				if (ray.origin.x < c.x - hx || ray.origin.x > c.x + hx || ray.origin.y < c.y - hy || ray.origin.y > c.y + hy) continue;
 				if (d > maxDistance || d >= best) continue;
 				best = d;
-				hitInfo = new RaycastHit { collider = box, distance = d, point = new Vector3(ray.origin.x, ray.origin.y, ray.origin.z + d) };
+				hitInfo = new RaycastHit { collider = box, point = new Vector3(ray.origin.x, ray.origin.y, ray.origin.z + d) };
 			}
 			return hitInfo.collider != null;
 		}
@@ -116,11 +111,8 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		public float speed = 1f;
 		string state = "";
 
-		public void Play(string stateName) { state = stateName; }
-		public void Play(string stateName, int layer) { state = stateName; }
 		public void Play(string stateName, int layer, float normalizedTime) { state = stateName; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { state = state }; }
 	}

@@ -30,28 +30,26 @@ namespace UnityEngine
 	public enum KeyCode { None, Escape }
 	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
 	public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public static class SleepTimeout { public const int NeverSleep = -1; }
+	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
 	/// <summary>Input as the host delivers it: the pointer, its button, the Escape key and the device's tilt.</summary>
 	public static class Input
 	{
 		public static Vector3 mousePosition;
 		public static DeviceOrientation deviceOrientation = DeviceOrientation.Portrait;
-		static bool buttonHeld, buttonDown, buttonUp, escapeUp;
+		static bool buttonUp, escapeUp;
 
-		public static bool GetMouseButton(int button) { return button == 0 && buttonHeld; }
-		public static bool GetMouseButtonDown(int button) { return button == 0 && buttonDown; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && buttonUp; }
 		public static bool GetKeyUp(KeyCode key) { return key == KeyCode.Escape && escapeUp; }
 		public static float GetAxis(string axisName) { return 0f; }
 
-		public static void PressButton(Vector3 position) { mousePosition = position; buttonHeld = buttonDown = true; }
-		public static void ReleaseButton(Vector3 position) { mousePosition = position; buttonHeld = false; buttonUp = true; }
+		public static void PressButton(Vector3 position) { mousePosition = position; }
+		public static void ReleaseButton(Vector3 position) { mousePosition = position; buttonUp = true; }
 		public static void PressEscape() { escapeUp = true; }
 
-		internal static void EndFrame() { buttonDown = buttonUp = escapeUp = false; }
-		internal static void Reset() { EndFrame(); buttonHeld = false; mousePosition = Vector3.zero; deviceOrientation = DeviceOrientation.Portrait; }
+		internal static void EndFrame() { buttonUp = escapeUp = false; }
+		internal static void Reset() { EndFrame(); mousePosition = Vector3.zero; deviceOrientation = DeviceOrientation.Portrait; }
 	}
 
 	public static class Screen
@@ -84,7 +82,6 @@ namespace UnityEngine
 	{
 		public static bool quiet;
 		public static void Log(object message) { if (!quiet) Console.WriteLine(message); }
-		public static void LogWarning(object message) { if (!quiet) Console.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void LogException(Exception e) { Console.Error.WriteLine("Exception: " + e); }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
@@ -110,7 +107,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode { Single, Additive }
+	public enum LoadSceneMode { Single }
 
 	public struct Scene
 	{
