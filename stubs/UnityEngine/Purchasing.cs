@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): the store knows the products asked for, each priced from its id, and declines every payment; only test code completes a purchase, by calling the listener's ProcessPurchase.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the store knows the products asked for, each priced from its id, and declines every payment.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,10 +6,10 @@ using System.Linq;
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
-	public enum PurchaseProcessingResult { Complete, Pending }
+	public enum ProductType { NonConsumable }
+	public enum PurchaseProcessingResult { Complete }
 	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum PurchaseFailureReason { PaymentDeclined }
 
 	public class ProductDefinition
 	{
@@ -22,7 +22,6 @@ namespace UnityEngine.Purchasing
 	{
 		public decimal localizedPrice { get; internal set; }
 		public string localizedPriceString { get; internal set; }
-		public string isoCurrencyCode { get; internal set; }
 	}
 
 	public class Product
@@ -31,8 +30,6 @@ namespace UnityEngine.Purchasing
 		public ProductMetadata metadata { get; private set; }
 		public bool availableToPurchase { get { return true; } }
 		public string receipt { get; set; }
-		public string transactionID { get; set; }
-		public bool hasReceipt { get { return receipt != null; } }
 
 		/// <summary>Priced 0.99 to 4.99 USD by a hash of the id, so a product always has the same price.</summary>
 		public Product(ProductDefinition definition)
@@ -41,14 +38,13 @@ namespace UnityEngine.Purchasing
 			uint hash = 2166136261;
 			foreach (char c in definition.id ?? "") hash = (hash ^ c) * 16777619;
 			decimal price = 0.99m + hash % 5;
-			metadata = new ProductMetadata { localizedPrice = price, localizedPriceString = "$" + price.ToString("0.00", CultureInfo.InvariantCulture), isoCurrencyCode = "USD" };
+			metadata = new ProductMetadata { localizedPrice = price, localizedPriceString = "$" + price.ToString("0.00", CultureInfo.InvariantCulture) };
 		}
 	}
 
 	public class ProductCollection
 	{
 		internal readonly List<Product> list = new List<Product>();
-		public Product[] all { get { return list.ToArray(); } }
 		public Product WithID(string id) { return list.FirstOrDefault(p => p.definition.id == id); }
 		internal void Add(ProductDefinition definition) { if (WithID(definition.id) == null) list.Add(new Product(definition)); }
 	}
@@ -56,7 +52,6 @@ namespace UnityEngine.Purchasing
 	public class PurchaseEventArgs
 	{
 		public Product purchasedProduct { get; private set; }
-		public PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
 	}
 
 	public interface IStoreListener
