@@ -138,7 +138,6 @@ namespace RemxHost
 			{
 				pressed = target;
 				dragged = false;
-				pointer.pressPosition = screen;
 				pointer.delta = Vector2.zero;
 				Input.PressButton(screen);
 				foreach (var h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(pointer);

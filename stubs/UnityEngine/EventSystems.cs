@@ -23,7 +23,6 @@ namespace UnityEngine.EventSystems
 	{
 		public Vector2 position;
 		public Vector2 delta;
-		public Vector2 pressPosition;
 		public RaycastResult pointerCurrentRaycast;
 	}
 
