@@ -1,4 +1,4 @@
-// Stand-in for the DigitalRuby.Tween library: GameObject.Tween for Vector2, Vector3, Color and float, one tween per
+// Stand-in for the DigitalRuby.Tween library: GameObject.Tween for Vector2 and Color, one tween per
 // object and key, with progress and completion callbacks run as the engine's frames pass.
 using System;
 using System.Collections.Generic;
@@ -94,19 +94,9 @@ namespace DigitalRuby.Tween
 // Tween is called on GameObjects without a using of the library's namespace, so the extensions live outside it.
 public static class GameObjectTweenExtensions
 {
-	public static Tween<float> Tween(this GameObject go, object key, float start, float end, float duration, Func<float, float> scale, Action<ITween<float>> progress, Action<ITween<float>> completion = null)
-	{
-		return TweenFactory.Add(go, key, new Tween<float>(start, end, duration, scale, progress, completion, (a, b, t) => a + (b - a) * t));
-	}
-
 	public static Tween<Vector2> Tween(this GameObject go, object key, Vector2 start, Vector2 end, float duration, Func<float, float> scale, Action<ITween<Vector2>> progress, Action<ITween<Vector2>> completion = null)
 	{
 		return TweenFactory.Add(go, key, new Tween<Vector2>(start, end, duration, scale, progress, completion, (a, b, t) => a + (b - a) * t));
-	}
-
-	public static Tween<Vector3> Tween(this GameObject go, object key, Vector3 start, Vector3 end, float duration, Func<float, float> scale, Action<ITween<Vector3>> progress, Action<ITween<Vector3>> completion = null)
-	{
-		return TweenFactory.Add(go, key, new Tween<Vector3>(start, end, duration, scale, progress, completion, (a, b, t) => a + (b - a) * t));
 	}
 
 	public static Tween<Color> Tween(this GameObject go, object key, Color start, Color end, float duration, Func<float, float> scale, Action<ITween<Color>> progress, Action<ITween<Color>> completion = null)

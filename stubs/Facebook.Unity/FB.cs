@@ -23,8 +23,7 @@ namespace Facebook.Unity
 	{
 		public static AccessToken CurrentAccessToken { get; internal set; }
 		public string TokenString { get; private set; }
-		public string UserId { get; private set; }
-		internal AccessToken(string tokenString, string userId) { TokenString = tokenString; UserId = userId; }
+		internal AccessToken(string tokenString) { TokenString = tokenString; }
 	}
 
 	class LoginResult : ILoginResult
@@ -53,7 +52,7 @@ namespace Facebook.Unity
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
 			var result = new LoginResult { Cancelled = string.IsNullOrEmpty(TestUserId) };
-			if (!result.Cancelled) result.AccessToken = AccessToken.CurrentAccessToken = new AccessToken("fb-" + TestUserId, TestUserId);
+			if (!result.Cancelled) result.AccessToken = AccessToken.CurrentAccessToken = new AccessToken("fb-" + TestUserId);
 			callback?.Invoke(result);
 		}
 

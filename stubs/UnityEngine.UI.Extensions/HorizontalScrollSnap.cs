@@ -24,6 +24,5 @@ namespace UnityEngine.UI.Extensions
 
 		public void GoToScreen(int screenIndex) { if (screenIndex >= 0 && screenIndex < _screens) page = screenIndex; }
 		public void NextScreen() { if (page < _screens - 1) page++; }
-		public void PreviousScreen() { if (page > 0) page--; }
 	}
 }
