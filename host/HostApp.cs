@@ -133,12 +133,11 @@ namespace RemxHost
 			pointer = pointer ?? new PointerEventData();
 			pointer.delta = delta;
 			pointer.position = screen;
-			pointer.pointerCurrentRaycast = new RaycastResult { gameObject = target, worldPosition = world };
+			pointer.pointerCurrentRaycast = new RaycastResult { worldPosition = world };
 			if (what == "press")
 			{
 				pressed = target;
 				dragged = false;
-				pointer.pressPosition = screen;
 				pointer.delta = Vector2.zero;
 				Input.PressButton(screen);
 				foreach (var h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(pointer);
