@@ -116,7 +116,6 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { Engine.LoadScene(sceneName); }
 		public static Scene GetActiveScene() { return new Scene { name = Engine.activeScene }; }
 	}
