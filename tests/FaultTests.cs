@@ -60,15 +60,21 @@ public class FaultTests
 		Assert.Equal(Old, File.GetLastWriteTimeUtc(banner));
 	}
 
-	[Fact]
-	public void NextThenPreviousFromTheThirdRowPlaysTheSecond()
+	/// <summary>Taps a chart row and, once it plays, maximises the media player.</summary>
+	static void PlayMaximised(App app, int row)
 	{
-		App app = NewUser();
-		app.Do("tap TracksScroller/Viewport/Content#2");
+		app.Do("tap TracksScroller/Viewport/Content#" + row);
 		app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "playing");
 		app.Frames(0.3f);
 		app.Do("tap MediaPlayer/Bar/Maximise");
 		app.Frames(0.3f);
+	}
+
+	[Fact]
+	public void NextThenPreviousFromTheThirdRowPlaysTheSecond()
+	{
+		App app = NewUser();
+		PlayMaximised(app, 2);
 		app.Do("tap MediaPlayer/Full/Next");
 		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "TIDAL", Net, "third row");
 		app.Do("tap MediaPlayer/Full/Previous");
@@ -80,11 +86,7 @@ public class FaultTests
 	public void RepeatAllPlaysTheFirstRowAfterTheLast()
 	{
 		App app = NewUser();
-		app.Do("tap TracksScroller/Viewport/Content#3");
-		app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "playing");
-		app.Frames(0.3f);
-		app.Do("tap MediaPlayer/Bar/Maximise");
-		app.Frames(0.3f);
+		PlayMaximised(app, 3);
 		app.Do("tap MediaPlayer/Full/Repeat");
 		Assert.False(App.Active("MediaPlayer/Full/Repeat/One"));
 		Assert.Equal("TIDAL", App.Text("MediaPlayer/Full/Title"));
