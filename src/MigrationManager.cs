@@ -46,12 +46,12 @@ public class MigrationManager : MonoBehaviour
             null,
             null,
             null);
+                // Only a migration that ran through is recorded; a failed one runs again on the next start.
+                dbConn.Insert(new Migration(versions[i]));
             } catch(Exception e) {
                 Debug.LogError(e);
             }
 
-
-            dbConn.Insert(new Migration(versions[i]));
 
 				}
 
@@ -95,12 +95,12 @@ public class MigrationManager : MonoBehaviour
   
   public static void migrate_105() {
     SQLiteConnection dbConn = DataService.GetConnection();
-    if ( dbConn.GetTableInfo("Profanity") != null ) {
+    if ( dbConn.GetTableInfo("Profanity").Count > 0 ) {
       using (SQLiteConnection oldConn = DataService.GetReadOnlyConnection()) {
 	  	dbConn.RunInTransaction(() => {
 		  dbConn.CreateTable<Profanity>();
 		  foreach ( Profanity profanity in oldConn.Table<Profanity>()) {
-		  	dbConn.Insert(profanity);
+		  	dbConn.InsertOrReplace(profanity);
 		  }
 	  	});
 	  	oldConn.Close();

@@ -75,7 +75,7 @@ namespace SQLite4Unity3d
 		{
 			var map = TableMapping.Get(typeof(T));
 			var existing = GetTableInfo(map.Name);
-			if (existing == null) {
+			if (existing.Count == 0) {
 				var cols = map.Columns.Select(c => "\"" + c.Name + "\" " + SqlType(c.PropertyType)
 					+ (c == map.PK ? " primary key" : "") + (c == map.PK && map.AutoIncPK ? " autoincrement" : ""));
 				return Exec("create table if not exists \"" + map.Name + "\" (" + string.Join(", ", cols) + ")");
@@ -98,11 +98,10 @@ namespace SQLite4Unity3d
 			return Exec("drop table if exists \"" + TableMapping.Get(typeof(T)).Name + "\"");
 		}
 
-		// Null when the table does not exist.
+		// Empty when the table does not exist.
 		public List<ColumnInfo> GetTableInfo(string tableName)
 		{
-			var cols = Query<ColumnInfo>("pragma table_info(\"" + tableName + "\")");
-			return cols.Count > 0 ? cols : null;
+			return Query<ColumnInfo>("pragma table_info(\"" + tableName + "\")");
 		}
 
 		public TableQuery<T> Table<T>() where T : new()
