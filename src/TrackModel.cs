@@ -66,7 +66,7 @@ public class TrackModel : MonoBehaviour {
         syncTrack(track, null);
     }
 
-    CancelInvoke("SyncTracks");
+    if (tracks.Count() == 0) CancelInvoke("SyncTracks");
   }
 
   public TrackSnapshot LoadSnapshot() {
@@ -241,7 +241,7 @@ public class TrackModel : MonoBehaviour {
     var dbConn = DataService.GetConnection ();
     Track track = dbConn.Table<Track>().Where(x => x.Id == id).First();
 
-    var samples = dbConn.Table<Sample> ().Where (x => x.TrackId == track.Id);
+    var samples = dbConn.Table<Sample> ().Where (x => x.TrackId == track.LocalId);
     foreach (Sample sample in samples) {
       track.samples.Add (sample);
     }
@@ -319,12 +319,17 @@ public class TrackModel : MonoBehaviour {
 
   private void resetDatabase() {
     var dbConn = DataService.GetConnection ();
+    // Tracks not yet on the server are kept, with their samples.
+    var unsynced = dbConn.Table<Track> ().Where (t => t.Synced == false).ToList ();
+    var unsyncedSamples = dbConn.Table<Sample> ().ToList ().Where (s => unsynced.Any (t => t.LocalId == s.TrackId)).ToList ();
     dbConn.DropTable<Track> ();
     dbConn.DropTable<Sample> ();
     dbConn.CreateTable<Track> ();
     dbConn.CreateTable<Sample> ();
     dbConn.CreateIndex<Track>(t => t.LocalId, true);
     dbConn.CreateIndex<Sample>(s => s.LocalId, true);
+    foreach (Track track in unsynced) dbConn.InsertOrReplace (track);
+    foreach (Sample sample in unsyncedSamples) dbConn.InsertOrReplace (sample);
   }
 
   private void insertTracks (TrackResult trackResult) {
@@ -352,7 +357,7 @@ public class TrackModel : MonoBehaviour {
       User user = track.artist;
       dbConn.InsertOrReplace(user);
 
-      foreach (Sample existingSample in dbConn.Table<Sample>().Where(x => x.TrackId == track.Id))
+      foreach (Sample existingSample in dbConn.Table<Sample>().Where(x => x.TrackId == track.LocalId))
       {        
         dbConn.Delete(existingSample);
       }

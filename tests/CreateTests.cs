@@ -428,6 +428,11 @@ public class CreateTests
 		app.Frames(0.5f);
 		Client.BASE_URL = App.Server.Base;
 		Assert.False(ServerHas(user, "Offline Two"));
+		bool loaded = false;
+		OnCamera<TrackModel>().LoadMyTracks(list => loaded = true);
+		app.Until(() => loaded, 60, "my tracks");
+		Track offline = DataService.GetConnection().Table<Track>().Where(t => t.Title == "Offline Two").Single();
+		Assert.Single(OnCamera<TrackModel>().LoadLocalTrack(offline.LocalId.Value).samples);
 		app.Do("tap HomeButton");
 		app.Frames(0.6f);
 		Open(app);
