@@ -97,13 +97,13 @@ public class Client : MonoBehaviour {
 
 	/// <summary>
 	/// On 401 or 403 with a refresh token, the credentials are cleared, one refresh is attempted
-	/// and the same call is repeated. Without a refresh token the credentials are dropped and the
-	/// caller gets (null, false).
+	/// and the same call is repeated once (retry false), its answer going to the caller. Without a
+	/// refresh token the credentials are dropped and the caller gets (null, false).
 	/// </summary>
-	public static void Get(string uri, Action<string, bool> onComplete = null) {
+	public static void Get(string uri, Action<string, bool> onComplete = null, bool retry = true) {
 		instance.setRequestCredentials ();
 		instance.client.GetString (new Uri (BASE_URL + uri), (HttpResponseMessage<string> r) => {
-			if(r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized) {
+			if(retry && (r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized)) {
 				if(instance.credentials != null && !string.IsNullOrEmpty(instance.credentials.refresh_token)) {
 					string refreshToken = instance.credentials.refresh_token;
 					// Clearing first makes setRequestCredentials send the Basic client header on
@@ -111,7 +111,7 @@ public class Client : MonoBehaviour {
 					ClearCredentials();
 					instance.refreshAndRetry(refreshToken, (bool ok) => {
 						if(ok) {
-							Get(uri, onComplete);
+							Get(uri, onComplete, false);
 						}
 						else if(onComplete != null) {
 							onComplete(null, false);
@@ -139,17 +139,17 @@ public class Client : MonoBehaviour {
 	/// Uses the same 401/403 refresh-and-retry flow as Get. The body is serialised again from data
 	/// on each attempt.
 	/// </summary>
-	public static void Put(string uri, object data, Action<string, bool> onComplete) {
+	public static void Put(string uri, object data, Action<string, bool> onComplete, bool retry = true) {
 		StringContent content = new StringContent (JsonUtility.ToJson (data));
 		instance.setRequestCredentials ();
 		instance.client.Put (new Uri (BASE_URL + uri), content, (HttpResponseMessage<string> r) => {
-			if(r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized) {
+			if(retry && (r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized)) {
 				if(instance.credentials != null && !string.IsNullOrEmpty(instance.credentials.refresh_token)) {
 					string refreshToken = instance.credentials.refresh_token;
 					ClearCredentials();
 					instance.refreshAndRetry(refreshToken, (bool ok) => {
 						if(ok) {
-							Put(uri, data, onComplete);
+							Put(uri, data, onComplete, false);
 						}
 						else{
 							onComplete(null, false);
@@ -173,17 +173,17 @@ public class Client : MonoBehaviour {
 	/// Uses the same 401/403 refresh-and-retry flow as Get. The body is serialised again from data
 	/// on each attempt.
 	/// </summary>
-	public static void Post(string uri, object data, Action<string, bool> onComplete) {
+	public static void Post(string uri, object data, Action<string, bool> onComplete, bool retry = true) {
 		StringContent content = new StringContent (JsonUtility.ToJson (data));
 		instance.setRequestCredentials ();
 		instance.client.Post (new Uri (BASE_URL + uri), content, (HttpResponseMessage<string> r) => {
-			if(r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized) {
+			if(retry && (r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized)) {
 				if(instance.credentials != null && !string.IsNullOrEmpty(instance.credentials.refresh_token)) {
 					string refreshToken = instance.credentials.refresh_token;
 					ClearCredentials();
 					instance.refreshAndRetry(refreshToken, (bool ok) => {
 						if(ok) {
-							Post(uri, data, onComplete);
+							Post(uri, data, onComplete, false);
 						}
 						else{
 							onComplete(null, false);
@@ -206,16 +206,16 @@ public class Client : MonoBehaviour {
 	/// <summary>
 	/// Reports only whether the status was a success. The response body is discarded.
 	/// </summary>
-	public static void Delete(string uri, Action<bool> onComplete) {
+	public static void Delete(string uri, Action<bool> onComplete, bool retry = true) {
 		instance.setRequestCredentials ();
 		instance.client.Delete (new Uri (BASE_URL + uri), (HttpResponseMessage<string> r) => {
-			if(r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized) {
+			if(retry && (r.StatusCode == System.Net.HttpStatusCode.Forbidden || r.StatusCode == System.Net.HttpStatusCode.Unauthorized)) {
 				if(instance.credentials != null && !string.IsNullOrEmpty(instance.credentials.refresh_token)) {
 					string refreshToken = instance.credentials.refresh_token;
 					ClearCredentials();
 					instance.refreshAndRetry(refreshToken, (bool ok) => {
 						if(ok) {
-							Delete(uri, onComplete);
+							Delete(uri, onComplete, false);
 						}
 						else{
 							onComplete(false);

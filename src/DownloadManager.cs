@@ -14,7 +14,8 @@ class DownloadManager : MonoBehaviour {
 	const int MaxThreads = 10;
 
 	static DownloadManager downloadManager;
-	Queue _queue = new Queue();
+	// Completion handlers requeue failed downloads from worker threads, so the queue is synchronised.
+	Queue _queue = Queue.Synchronized(new Queue());
 	List<Thread> _threads = new List<Thread> ();
 	List<string> _activeDownloads = new List<string> ();
 
@@ -43,9 +44,12 @@ class DownloadManager : MonoBehaviour {
 		if (instance._threads.Count + instance._activeDownloads.Count < MaxThreads) {
 			// start background download
 			BackgroundDownload _download = instance._queue.Dequeue () as BackgroundDownload;
+			// A download counts as active from its start until its completion handler runs.
+			lock (instance._activeDownloads) instance._activeDownloads.Add (_download.Uri);
 			Thread _thread = new Thread (() => {
 				using (WebClient client = new WebClient ()) {
 					client.DownloadFileCompleted += new AsyncCompletedEventHandler ((sender, e) => {
+						lock (_activeDownloads) _activeDownloads.Remove (_download.Uri);
 						// A finished file that is missing (another download of the same path deleted it)
 						// or whose length differs from the response's Content-Length counts as failed.
 						if (e.Error != null || e.Cancelled || !File.Exists(_download.Path) || new System.IO.FileInfo(_download.Path).Length != Convert.ToInt64(client.ResponseHeaders[HttpResponseHeader.ContentLength])) {

@@ -33,6 +33,7 @@ public class UserModel : MonoBehaviour {
         AnalyticsManager.LogRegistrationComplete("email");
         Login (user.username, user.password, onComplete);
       }
+      else if (onComplete != null) onComplete (false);
     });
   }
 
@@ -140,9 +141,11 @@ public class UserModel : MonoBehaviour {
     Client.Put ("/security/account", user, (string request, bool success) => {
       if (success)
       {
+        var oldUser = currentUser;
         currentUser = JsonUtility.FromJson<User>(request);
         currentUser.AgreeTerms = true;
         currentUser.FixRegisteredAt();
+        if (oldUser != null) currentUser.IsVirgin = oldUser.IsVirgin;
         RefreshCurrentUser();
       }
 

@@ -62,9 +62,11 @@ public class ProfileTests
 		app.Do("type LoginEmail " + taken);
 		app.Do("type LoginPassword Abcdefgh1");
 		app.Do("tap RegisterButton");
-		app.Frames(4.5f);
-		Assert.False(App.Active("LoginError"));
-		app.Frames(1f);
+		// Real time passes for the server's answer, before the 5 s notice.
+		app.Until(() => { Thread.Sleep(10); return App.Active("LoginError"); }, 4.5f, "the refused registration reported");
+		Assert.Equal("Sorry, your email or password was invalid", App.Text("LoginError"));
+		Assert.False(Camera.main.GetComponent<HubController>().loadingPanel.activeSelf);
+		app.Frames(5f);
 		Assert.Equal("Sorry, there was an error with your details", App.Text("LoginError"));
 	}
 
@@ -239,7 +241,7 @@ public class ProfileTests
 		Assert.False(PlayerPrefs.HasKey("credentials"));
 	}
 
-	/// <summary>A loopback server answering every request with answer(request): status and body.</summary>
+	/// <summary>A loopback server answering every request with answer(request), each on its own thread: status and body.</summary>
 	static string Listen(Func<HttpListenerRequest, (int, string)> answer)
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -253,12 +255,14 @@ public class ProfileTests
 			while (true)
 			{
 				HttpListenerContext c = await http.GetContextAsync();
-				var (status, body) = answer(c.Request);
-				byte[] bytes = Encoding.UTF8.GetBytes(body);
-				c.Response.StatusCode = status;
-				c.Response.ContentLength64 = bytes.Length;
-				c.Response.OutputStream.Write(bytes);
-				c.Response.Close();
+				new Thread(() => {
+					var (status, body) = answer(c.Request);
+					byte[] bytes = Encoding.UTF8.GetBytes(body);
+					c.Response.StatusCode = status;
+					c.Response.ContentLength64 = bytes.Length;
+					c.Response.OutputStream.Write(bytes);
+					c.Response.Close();
+				}).Start();
 			}
 		});
 		return address;
@@ -292,6 +296,51 @@ public class ProfileTests
 		app.Frames(1f);
 		Assert.Equal((1, 1, 0), (requests, first, second));
 		Assert.Equal("loop data", File.ReadAllText(path));
+	}
+
+	[Fact]
+	public void DownloadsRunAtMostTenAtATime()
+	{
+		int open = 0, most = 0, done = 0;
+		var release = new ManualResetEventSlim();
+		string address = Listen(r => {
+			int now = Interlocked.Increment(ref open);
+			lock (release) most = Math.Max(most, now);
+			release.Wait(20000);
+			Interlocked.Decrement(ref open);
+			return (200, "loop data");
+		});
+		var app = new App();
+		for (int i = 0; i < 12; i++) DownloadManager.QueueFile(address + "/" + i + ".ogg", Path.Combine(app.DataDir, i + ".ogg"), () => done++);
+		app.Frames(1f);
+		SpinWait.SpinUntil(() => open >= 10, 5000);
+		Thread.Sleep(300);
+		release.Set();
+		app.Until(() => done == 12, what: "every download");
+		Assert.Equal(10, most);
+	}
+
+	[Fact]
+	public void ClientRefreshesOnceWhenTheRepeatedCallIsRefusedToo()
+	{
+		int calls = 0, refreshes = 0;
+		bool? answered = null;
+		string address = Listen(r => {
+			if (r.Url.AbsolutePath == "/security/token")
+			{
+				Interlocked.Increment(ref refreshes);
+				return (200, "{\"access_token\":\"a2\",\"refresh_token\":\"r2\"}");
+			}
+			Interlocked.Increment(ref calls);
+			return (403, "{}");
+		});
+		var app = new App();
+		Client.BASE_URL = address;
+		Client.SetCredentials("{\"access_token\":\"a1\",\"refresh_token\":\"r1\"}");
+		Client.Get("/tracks", (data, ok) => answered = ok);
+		app.Until(() => answered != null, 30, "the answer");
+		Thread.Sleep(300);
+		Assert.Equal((false, 2, 1), (answered.Value, calls, refreshes));
 	}
 
 	[Fact]
