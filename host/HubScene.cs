@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
@@ -40,7 +41,10 @@ namespace RemxHost
 			camera.AddComponent<FeatureModel>();
 			camera.AddComponent<AchievementModel>();
 			camera.AddComponent<IAPManagerScript>();
-			camera.AddComponent<Zendesk>().baseURL = HostApp.Api + "/api/v2";
+			Zendesk zendesk = camera.AddComponent<Zendesk>();
+			zendesk.baseURL = HostApp.Api + "/api/v2";
+			zendesk.user = Environment.GetEnvironmentVariable("REMX_HELPDESK_USER");
+			zendesk.key = Environment.GetEnvironmentVariable("REMX_HELPDESK_TOKEN");
 			camera.AddComponent<ProfanityFilter>();
 			HubController hub = camera.AddComponent<HubController>();
 

@@ -7,8 +7,10 @@ using Facebook.Unity;
 
 public class Zendesk : MonoBehaviour {
   public string baseURL = "https://helpdesk.example/api/v2";
-  string user = "support@helpdesk.example";
-  string key = "YOUR_ZENDESK_API_TOKEN";
+  // The helpdesk account and its API token are settings that the build or host supplies; the client
+  // ships without them.
+  public string user;
+  public string key;
 
   public void ReportRating(int rating, string comment, Action<UnityWebRequest, bool> onComplete) {
     var userModel = Camera.main.GetComponent<UserModel> ();
@@ -30,7 +32,7 @@ public class Zendesk : MonoBehaviour {
     var request = new UnityWebRequest(url, "POST");
     
     string s = "{ \"ticket\": " + JsonUtility.ToJson(ticket) + "}";
-    byte[] bodyRaw = Encoding.ASCII.GetBytes(s.ToCharArray());
+    byte[] bodyRaw = Encoding.UTF8.GetBytes(s.ToCharArray());
     UploadHandler uploader = new UploadHandlerRaw(bodyRaw);
     uploader.contentType = "application/json";
 
@@ -57,5 +59,7 @@ public class Zendesk : MonoBehaviour {
 
       onComplete(request, success);
     }
+
+    request.Dispose();
   }
 }

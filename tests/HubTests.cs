@@ -18,6 +18,10 @@ public class HubTests
 	public void FirstStartMigratesOnceAndBringsAnOldDatabaseAcross()
 	{
 		string dir = Directory.CreateTempSubdirectory("remx-test").FullName;
+		Start(dir);
+		Assert.Equal(new[] { "100" }, DataService.GetConnection().Table<Migration>().ToList().Select(m => m.Version).ToArray());
+		int profanity = DataService.GetConnection().Table<Profanity>().Count();
+
 		using (var old = new SQLiteConnection(Path.Combine(dir, "remx-1.0.0.db"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create))
 		{
 			old.CreateTable<Pack>(); old.CreateTable<Loop>(); old.CreateTable<Track>(); old.CreateTable<Sample>();
@@ -38,6 +42,7 @@ public class HubTests
 
 		Start(dir);
 		Assert.Equal(2, DataService.GetConnection().Table<Migration>().Count());
+		Assert.Equal(profanity, DataService.GetConnection().Table<Profanity>().Count());
 	}
 
 	[Fact]
@@ -58,9 +63,13 @@ public class HubTests
 	public void FirstTimePanelSkipOrCreateOnceTilted()
 	{
 		App app = Start();
+		LogIn(app);
+		UserModel users = Camera.main.GetComponent<UserModel>();
+		User before = users.currentUser;
 		app.Do("tap LegalScreen/Accept");
 		app.Do("tap FirstTimePanel/Skip");
 		Assert.False(App.Active("FirstTimePanel"));
+		app.Until(() => users.currentUser != before, Net, "account saved");
 		Assert.False(JsonUtility.FromJson<User>(PlayerPrefs.GetString("CurrentUser")).IsVirgin);
 		Start(app.DataDir);
 		Assert.False(App.Active("LegalScreen") || App.Active("FirstTimePanel"));
@@ -286,11 +295,11 @@ public class HubTests
 		app.Do("tap RatePopup/RatingPanel/Star2");
 		app.Do("tap RatePopup/RatingPanel/Rate");
 		Assert.True(App.Active("RatePopup/FeedbackPanel"));
-		app.Do("type RatePopup/FeedbackPanel/Message Too many steps");
+		app.Do("type RatePopup/FeedbackPanel/Message Too many steps, café");
 		app.Do("tap RatePopup/FeedbackPanel/Send");
 		app.Until(() => OnServer(s => s.Tickets.Count) == tickets + 1, Net, "helpdesk ticket");
 		string ticket = OnServer(s => s.Tickets.Last().ToJsonString());
-		Assert.Contains("Too many steps", ticket);
+		Assert.Equal("Too many steps, café", OnServer(s => s.Tickets.Last()["comment"]["body"].GetValue<string>()));
 		Assert.Contains("\"2\"", ticket);
 		Assert.Contains("Android", ticket);
 		Assert.Contains(Application.version, ticket);

@@ -65,9 +65,12 @@ namespace UnityEngine
 			sb.Append('}');
 		}
 
+		// Text other than ASCII is written as it is, as the engine's JsonUtility does, not as \u escapes.
+		static readonly JsonSerializerOptions text = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
 		static void WriteValue(StringBuilder sb, object value, Type type)
 		{
-			if (type == typeof(string)) sb.Append(JsonSerializer.Serialize((string)value ?? ""));
+			if (type == typeof(string)) sb.Append(JsonSerializer.Serialize((string)value ?? "", text));
 			else if (type == typeof(bool)) sb.Append((bool)value ? "true" : "false");
 			else if (type.IsEnum) sb.Append(Convert.ToInt64(value).ToString(CultureInfo.InvariantCulture));
 			else if (type == typeof(float)) sb.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));

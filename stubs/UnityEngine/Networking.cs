@@ -23,7 +23,7 @@ namespace UnityEngine.Networking
 		internal void Finish() { done = true; }
 	}
 
-	public class UnityWebRequest
+	public class UnityWebRequest : IDisposable
 	{
 		static readonly System.Net.Http.HttpClient shared = new System.Net.Http.HttpClient();
 		readonly List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
@@ -35,6 +35,9 @@ namespace UnityEngine.Networking
 		public long responseCode { get; private set; }
 
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
+
+		/// <summary>Lets go of the body; nothing native is held here.</summary>
+		public void Dispose() { uploadHandler = null; }
 
 		public void SetRequestHeader(string name, string value) { headers.Add(new KeyValuePair<string, string>(name, value)); }
 
