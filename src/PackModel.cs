@@ -32,7 +32,7 @@ public class PackModel : MonoBehaviour
 	public void ResetRecentPacks() {
 		SQLiteConnection dbConn = DataService.GetConnection();
 		
-		foreach ( Loop loop in this.GetRecentLoops() ) {
+		foreach ( Loop loop in dbConn.Table<Loop>().Where(x => x.LastUsed != System.DateTime.MinValue) ) {
 			loop.LastUsed = System.DateTime.MinValue;
 			dbConn.Update(loop);
 		}

@@ -41,7 +41,7 @@ public class PasswordAdvisor
             Regex.Match(password, @"[A-Z]", RegexOptions.ECMAScript).Success)
         score++;
 
-        if (Regex.Match(password, @".[!,@,#,$,%,^,&,*,?,_,~,-,£,(,)]", RegexOptions.ECMAScript).Success)
+        if (Regex.Match(password, @"[!@#$%^&*?_~£()-]", RegexOptions.ECMAScript).Success)
         score++;
 
         return (PasswordScore) score;
