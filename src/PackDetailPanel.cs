@@ -140,6 +140,7 @@ public class PackDetailPanel : MonoBehaviour {
         WWW client = new WWW(pack.BannerPathOnDisk());
         while (!client.isDone)
         {
+            yield return null;
         }
 
         Texture2D texture = new Texture2D(375, 200);

@@ -61,6 +61,7 @@ public class Slide : MonoBehaviour {
         WWW client = new WWW(feature.BannerPathOnDisk());
         while (!client.isDone)
         {
+            yield return null;
         }
 
         Texture2D texture = new Texture2D(Screen.width, 200);
