@@ -46,6 +46,7 @@ public class StoreController : MonoBehaviour {
     }
 
     public void StartCarousel() {
+        StopCarousel();
         InvokeRepeating("ProgressCarousel", 5.0f, 5.0f);
     }
 

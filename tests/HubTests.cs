@@ -143,8 +143,16 @@ public class HubTests
 
 		Assert.Contains("Open URL: " + App.Server.Base + "/news.html", Printed(_ => app.Do("tap HomePanel/Carousel#2")));
 
+		// The store's first showing loads the features again and builds its banners anew; shown again with them loaded,
+		// it goes on one slide in five seconds.
+		app.Until(() => Camera.main.GetComponent<FeatureModel>().GetBannersForSection("store").Count == 2, Net, "store banners downloaded");
+		Assert.Equal("", HostApp.Run("tap TabBar/Store"));
+		GameObject slide = HostApp.Find("StorePanel/Carousel#1");
+		app.Until(() => slide == null && App.Find("StorePanel/Carousel").transform.childCount == 2, Net, "store banners");
+		app.Do("tap TabBar/Home");
 		app.Do("tap TabBar/Store");
-		app.Until(() => App.Find("StorePanel/Carousel").transform.childCount == 2, Net, "store banners");
+		HorizontalScrollSnap store = App.Find("StorePanel/Carousel").GetComponent<HorizontalScrollSnap>();
+		app.Until(() => store.CurrentPage == 1, 5.1f, "store's next slide");
 		app.Do("tap TabBar/Home");
 		app.Do("tap HomePanel/Carousel#1");
 		app.Until(() => SceneManager.GetActiveScene().name == "REMX_Create", 3, "banner opens create");
