@@ -59,8 +59,8 @@ public class TrackCell : MonoBehaviour
         RectTransform detailsRect = DetailsPanel.GetComponent<RectTransform>();
         RectTransform actionSheetRect = ActionSheet.GetComponent<RectTransform>();
 
-        Vector2 detailsMove = new Vector2(-actionSheetOffset, detailsRect.anchoredPosition.y);
-        Vector2 actionSheetMove = new Vector2(0f, actionSheetRect.anchoredPosition.y);
+        Vector2 detailsMove = new Vector2(0, detailsRect.anchoredPosition.y);
+        Vector2 actionSheetMove = new Vector2(actionSheetOffset, actionSheetRect.anchoredPosition.y);
 
         DetailsPanel.Tween(null, detailsRect.anchoredPosition, detailsMove, 0.1f, TweenScaleFunctions.CubicEaseInOut, t => {
           detailsRect.anchoredPosition = t.CurrentValue;
