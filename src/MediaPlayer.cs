@@ -345,6 +345,8 @@ public class MediaPlayer : MonoBehaviour {
         }
 
         string trackURL = item.URL;
+        // A track still loading from an earlier play must not replace this one
+        StopAllCoroutines();
         StartCoroutine(loadAudioClip(trackURL,
                     delegate (AudioDataLoadState state) {
                         if (state.Equals(AudioDataLoadState.Loaded)) {
@@ -358,6 +360,13 @@ public class MediaPlayer : MonoBehaviour {
                             PauseButton.SetActive(true);
                             // Track play
                             AnalyticsManager.LogTrackPlay(item.HitId);
+                        }
+                        else {
+                            // Load failed: show the player stopped, not loading
+                            BarLoading.SetActive(false);
+                            Loading.SetActive(false);
+                            BarPlayButton.SetActive(true);
+                            PlayButton.SetActive(true);
                         }
                     }));
     }

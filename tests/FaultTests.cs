@@ -1,7 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using RemxHost;
 using UnityEngine;
 using UnityEngine.UI;
@@ -91,6 +98,66 @@ public class FaultTests
 		Assert.False(App.Active("MediaPlayer/Full/Repeat/One"));
 		Assert.Equal("TIDAL", App.Text("MediaPlayer/Full/Title"));
 		app.Until(() => App.Active("MediaPlayer/Full/Pause") && App.Text("MediaPlayer/Full/Title") == "NIGHT DRIVE", Net, "the first row after the last");
+	}
+
+	/// <summary>Runs the action for a new user while the server gives the first Latest row's track at another address.</summary>
+	static void WithFirstTrackAt(string address, Action<App> action)
+	{
+		RemxServer.Hit hit = OnServer(s => s.Charts.latest[0]);
+		string demo = hit.demo;
+		lock (App.Server) hit.demo = address;
+		try { action(NewUser()); }
+		finally { lock (App.Server) hit.demo = demo; }
+	}
+
+	/// <summary>A slow network: a second server on a free port that answers with the server's file at the same path
+	/// only once release completes, then completes served.</summary>
+	static WebApplication SlowServer(Task release, TaskCompletionSource served)
+	{
+		string origin = App.Server.Base;
+		WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
+		builder.Logging.ClearProviders();
+		builder.WebHost.UseUrls("http://127.0.0.1:0");
+		WebApplication slow = builder.Build();
+		slow.MapGet("/{**path}", async (HttpContext c) => {
+			byte[] bytes = await new HttpClient().GetByteArrayAsync(origin + c.Request.Path);
+			await release;
+			c.Response.ContentLength = bytes.Length;
+			await c.Response.Body.WriteAsync(bytes);
+			await c.Response.CompleteAsync();
+			served.TrySetResult();
+		});
+		slow.Start();
+		return slow;
+	}
+
+	[Fact]
+	public void TappingAnotherRowWhileATrackLoadsPlaysThatRow()
+	{
+		var release = new TaskCompletionSource();
+		var served = new TaskCompletionSource();
+		using (WebApplication slow = SlowServer(release.Task, served))
+			WithFirstTrackAt(slow.Urls.First() + "/demos/track507.ogg", app => {
+				app.Do("tap TracksScroller/Viewport/Content#1");
+				app.Do("tap TracksScroller/Viewport/Content#2");
+				app.Until(() => App.Active("MediaPlayer/Bar/Pause"), Net, "second row playing");
+				release.SetResult();
+				Assert.True(served.Task.Wait(10000), "first row's track served");
+				System.Threading.Thread.Sleep(200);
+				app.Frames(1);
+				Assert.Equal("BASEMENT BOUNCE", App.Text("MediaPlayer/Bar/Title"));
+				Assert.Equal("track506", App.Find("MediaPlayer").GetComponent<AudioSource>().clip.name);
+			});
+	}
+
+	[Fact]
+	public void ATrackThatFailsToLoadShowsThePlayerStopped()
+	{
+		WithFirstTrackAt(App.Server.Base + "/demos/missing.ogg", app => {
+			app.Do("tap TracksScroller/Viewport/Content#1");
+			app.Until(() => App.Active("MediaPlayer/Bar/Play"), Net, "play button after the failed load");
+			Assert.False(App.Active("MediaPlayer/Bar/Loading"));
+		});
 	}
 
 	[Fact]
