@@ -376,7 +376,7 @@ public class MediaPlayer : MonoBehaviour {
         AudioClip clip = audioLoader.GetAudioClip();
         yield return new WaitUntil(() => { return clip.loadState.Equals(AudioDataLoadState.Loaded) || !string.IsNullOrEmpty(audioLoader.error) || clip.loadState.Equals(AudioDataLoadState.Failed); });
         if (clip.loadState.Equals(AudioDataLoadState.Loaded)) {
-            _audioSource.clip = audioLoader.GetAudioClip(false, true);
+            _audioSource.clip = clip;
         }
 
         onComplete(clip.loadState);
