@@ -37,7 +37,7 @@ public class MediaPlayer : MonoBehaviour {
     private float hiddenY;
     private float minimisedY;
 
-    public float duration { get { return _audioSource.clip.length; } }
+    public float duration { get { return _audioSource.clip == null ? 0 : _audioSource.clip.length; } }
     public float currentTime { get { return _audioSource.time; } }
     public float progress { get { return _audioSource.clip == null ? 1 : currentTime / duration; } }
 
@@ -272,6 +272,7 @@ public class MediaPlayer : MonoBehaviour {
         PlayerItem item = new PlayerItem(hit, false);
         SQLite4Unity3d.SQLiteConnection conn = DataService.GetConnection();
         conn.Insert(item);
+        loadScroller();
     }
 
     public void ClearPlaylist() {
