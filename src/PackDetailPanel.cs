@@ -162,7 +162,7 @@ public class PackDetailPanel : MonoBehaviour {
     public static Vector2 SizeToParent(RawImage image)
     {
         float w = 0, h = 0;
-        var parent = image.GetComponentInParent<RectTransform>();
+        var parent = image.transform.parent.GetComponent<RectTransform>();
         var imageTransform = image.GetComponent<RectTransform>();
 
         // check if there is something to do
@@ -300,6 +300,10 @@ public class PackDetailPanel : MonoBehaviour {
                     _audioSource.Play();
                     InvokeRepeating("checkForDemoEnd", 1f, 1f);
                     AnalyticsManager.LogContentView("demo", pack.Id);
+                }
+                else
+                {
+                    demoButtonText.GetComponent<Text>().text = "Play Demo";
                 }
             }));
         }
