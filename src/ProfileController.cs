@@ -220,7 +220,7 @@ class ProfileController : MonoBehaviour
 			}
 		}
 
-		if (content.anchoredPosition.y > -59.0f) {
+		if (content.anchoredPosition.y >= -50.0f) {
 			refreshText.GetComponent<Text> ().text = "Pull down to refresh";
 		}
 	}
@@ -240,7 +240,7 @@ class ProfileController : MonoBehaviour
 			}
 		}
 
-		if (content.anchoredPosition.y > -59.0f) {
+		if (content.anchoredPosition.y >= -50.0f) {
 			refreshText.GetComponent<Text> ().text = "Pull down to refresh";
 		}
 	}
@@ -298,16 +298,16 @@ class ProfileController : MonoBehaviour
 
 	public void TabButtonTapped(GameObject sender) 
 	{
-		refreshIndicator.SetActive (false);
-		loadingIndicator.SetActive (true);
-		noTracksButton.SetActive (false);
-
 		RectTransform highlightRect = highlightPill.GetComponent<RectTransform>();
 		RectTransform buttonRect = sender.GetComponent<RectTransform>();
 		float xPos = Math.Max(0.0f, buttonRect.anchoredPosition.x - 3.0f);
 		if (highlightRect.anchoredPosition.x == xPos) {
 			return;
 		}
+
+		refreshIndicator.SetActive (false);
+		loadingIndicator.SetActive (true);
+		noTracksButton.SetActive (false);
 
 		highlightPill.Tween("MoveTabHighlight", highlightRect.anchoredPosition, new Vector2(xPos, highlightRect.anchoredPosition.y), 0.3f, TweenScaleFunctions.CubicEaseIn, t =>
 			{
