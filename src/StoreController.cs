@@ -281,7 +281,7 @@ public class StoreController : MonoBehaviour {
             }
         }
 
-        if (content.anchoredPosition.y > -59 && !refreshingList) {
+        if (content.anchoredPosition.y >= -50.0f && !refreshingList) {
             refreshText.GetComponent<Text>().text = "Pull down to refresh";
         }
 	}
