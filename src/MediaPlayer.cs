@@ -37,7 +37,7 @@ public class MediaPlayer : MonoBehaviour {
     private float hiddenY;
     private float minimisedY;
 
-    public float duration { get { return _audioSource.clip.length; } }
+    public float duration { get { return _audioSource.clip == null ? 0 : _audioSource.clip.length; } }
     public float currentTime { get { return _audioSource.time; } }
     public float progress { get { return _audioSource.clip == null ? 1 : currentTime / duration; } }
 
@@ -272,6 +272,7 @@ public class MediaPlayer : MonoBehaviour {
         PlayerItem item = new PlayerItem(hit, false);
         SQLite4Unity3d.SQLiteConnection conn = DataService.GetConnection();
         conn.Insert(item);
+        loadScroller();
     }
 
     public void ClearPlaylist() {
@@ -345,6 +346,8 @@ public class MediaPlayer : MonoBehaviour {
         }
 
         string trackURL = item.URL;
+        // A track still loading from an earlier play must not replace this one
+        StopAllCoroutines();
         StartCoroutine(loadAudioClip(trackURL,
                     delegate (AudioDataLoadState state) {
                         if (state.Equals(AudioDataLoadState.Loaded)) {
@@ -359,6 +362,13 @@ public class MediaPlayer : MonoBehaviour {
                             // Track play
                             AnalyticsManager.LogTrackPlay(item.HitId);
                         }
+                        else {
+                            // Load failed: show the player stopped, not loading
+                            BarLoading.SetActive(false);
+                            Loading.SetActive(false);
+                            BarPlayButton.SetActive(true);
+                            PlayButton.SetActive(true);
+                        }
                     }));
     }
 
@@ -367,7 +377,7 @@ public class MediaPlayer : MonoBehaviour {
         AudioClip clip = audioLoader.GetAudioClip();
         yield return new WaitUntil(() => { return clip.loadState.Equals(AudioDataLoadState.Loaded) || !string.IsNullOrEmpty(audioLoader.error) || clip.loadState.Equals(AudioDataLoadState.Failed); });
         if (clip.loadState.Equals(AudioDataLoadState.Loaded)) {
-            _audioSource.clip = audioLoader.GetAudioClip(false, true);
+            _audioSource.clip = clip;
         }
 
         onComplete(clip.loadState);
