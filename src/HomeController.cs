@@ -207,7 +207,7 @@ public class HomeController : MonoBehaviour
             }
         }
 
-        if (content.anchoredPosition.y > -59.0f && !refreshingCharts)
+        if (content.anchoredPosition.y >= -50.0f && !refreshingCharts)
         {
             refreshText.GetComponent<Text>().text = "Pull down to refresh";
         }

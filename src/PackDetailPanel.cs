@@ -325,7 +325,7 @@ public class PackDetailPanel : MonoBehaviour {
         yield return new WaitUntil(() => clip.loadState.Equals(AudioDataLoadState.Loaded) || !string.IsNullOrEmpty(audioLoader.error) || clip.loadState.Equals(AudioDataLoadState.Failed));
 
         if (clip.loadState.Equals(AudioDataLoadState.Loaded))
-            _audioSource.clip = audioLoader.GetAudioClip(false, true);
+            _audioSource.clip = clip;
 
         onComplete(clip.loadState);
     }
