@@ -255,14 +255,14 @@ public class ProfileTests
 			while (true)
 			{
 				HttpListenerContext c = await http.GetContextAsync();
-				new Thread(() => {
+				Task.Factory.StartNew(() => {
 					var (status, body) = answer(c.Request);
 					byte[] bytes = Encoding.UTF8.GetBytes(body);
 					c.Response.StatusCode = status;
 					c.Response.ContentLength64 = bytes.Length;
 					c.Response.OutputStream.Write(bytes);
 					c.Response.Close();
-				}).Start();
+				}, TaskCreationOptions.LongRunning);
 			}
 		});
 		return address;
