@@ -62,6 +62,7 @@ public class CreateLoopCell : MonoBehaviour,
 		EventManager.TriggerEvent ("preview.stop");
 
 		// Delay drag enabling by some time
+		dragEnabled = false;
 		Invoke ("EnableDrag", 0.13f);
 	}
 	

@@ -198,6 +198,16 @@ public class CreateTests
 		app.Do("release Basic Beat");
 		Place(app, "Long Rhythm", 16, 4, -0.9f);
 		Assert.Single(Placed());
+
+		// a hold let go without moving leaves the next quick swipe scrolling the list
+		app.Do("press Basic Beat");
+		app.Frames(0.2f);
+		app.Do("release Basic Beat");
+		app.Do("press Basic Beat");
+		app.Do("drag Basic Beat 667 450");
+		Assert.Single(Placed());
+		Assert.True(App.Find("LoopsScroller").GetComponent<ScrollRect>().verticalNormalizedPosition < 1);
+		app.Do("release Basic Beat");
 	}
 
 	[Fact]
