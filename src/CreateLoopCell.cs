@@ -218,7 +218,7 @@ public class CreateLoopCell : MonoBehaviour,
 		}
 
 		yield return new WaitForSeconds (clipLength);
-			HighlightOff ();
+			ResetPreview ();
 	}
 
 	IEnumerator loadAudiClip (string clipPath)
@@ -250,6 +250,8 @@ public class CreateLoopCell : MonoBehaviour,
 	{
 		// Unsubscribing keeps later stop events from reaching a cell that isn't playing.
 		EventManager.StopListening("preview.stop", previewListener);
+		// A load or end-of-clip wait still running must not act on a later preview.
+		StopAllCoroutines ();
 		isPlayingPreview = false;
 		AudioSource player = Camera.main.GetComponent<AudioSource> ();
 		player.Stop ();

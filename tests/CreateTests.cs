@@ -179,6 +179,18 @@ public class CreateTests
 		app.Frames(8.5f);
 		Assert.False(preview.isPlaying);
 		Assert.Equal(off, HostApp.Find("Steady Groove").transform.parent.GetComponent<Image>().color);
+
+		// a preview that played to its end plays again on the next tap, and a stopped one's end does not cut the next short
+		foreach (string tap in new[] { "play", "stop", "play" })
+		{
+			app.Do("press Steady Groove");
+			app.Do("release Steady Groove");
+			Assert.Equal(tap == "play", preview.isPlaying);
+			app.Frames(3f);
+		}
+		app.Frames(3.5f);
+		Assert.True(preview.isPlaying);
+		Assert.NotEqual(off, HostApp.Find("Steady Groove").transform.parent.GetComponent<Image>().color);
 	}
 
 	[Fact]
