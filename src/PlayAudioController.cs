@@ -186,7 +186,6 @@ public class PlayAudioController : MonoBehaviour {
 
 	public void PauseAudio(){
 		pausedTimecodeInSong = currentTimecodeInSong;
-		currentTimecodeInSong = 0;
 		playingAudio = false;
 		BroadcastMessage("StopPlayAudio");
 		BroadcastMessage("ResetPlayback");

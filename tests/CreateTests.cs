@@ -297,10 +297,7 @@ public class CreateTests
 
 		Transform view = Camera.main.transform;
 		float x = view.position.x;
-		app.Do("press Video 900 300");
-		app.Do("drag Video 600 300");
-		app.Frames(0.3f);
-		app.Do("release Video");
+		Pan(app);
 		Assert.True(view.position.x > x + 3);
 
 		Place(app, "Long Rhythm", 16, 0, 1);
@@ -308,6 +305,23 @@ public class CreateTests
 		app.Frames(5f);
 		Assert.Equal(App.Find("Timeline").transform.position.x, view.position.x);
 		Assert.True(view.position.x > 2);
+
+		// paused, panned on, played again: the view stays where it was panned to
+		app.Do("tap PauseButton");
+		Pan(app);
+		app.Frames(2.5f);
+		x = view.position.x;
+		app.Do("tap PlayButton");
+		Assert.Equal(x, view.position.x);
+	}
+
+	/// <summary>Drags the view to the left across the grid, so it pans on to later bars.</summary>
+	static void Pan(App app)
+	{
+		app.Do("press Video 900 300");
+		app.Do("drag Video 600 300");
+		app.Frames(0.3f);
+		app.Do("release Video");
 	}
 
 	[Fact]
