@@ -52,6 +52,7 @@ public class TrackDistributor : MonoBehaviour
 
         trackA.GetComponent<TrackPlay>().nextSample.Clear();
         trackB.GetComponent<TrackPlay>().nextSample.Clear();
+        previousSampleID = 0;
 
         pausedTimecodeInSong = mainCamera.GetComponent<PlayAudioController>().pausedTimecodeInSong;
 

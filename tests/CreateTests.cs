@@ -276,6 +276,13 @@ public class CreateTests
 		app.Frames(1f);
 		Assert.True(App.Active("PlayButton") && !App.Active("Timeline"));
 		Assert.Equal(CreateScene.StartX, App.Find("PausedTimeline").transform.position.x);
+
+		// a loop moved on to the bar where it ended last time plays there on the next play
+		app.Do("press SpawnedSample4(Clone) " + At(1, 2, 1));
+		app.Do("drag SpawnedSample4(Clone) " + At(1, 6, 1));
+		app.Do("release SpawnedSample4(Clone)");
+		app.Do("tap PlayButton");
+		Assert.Equal(6, Line(1).trackA.GetComponent<TrackPlay>().nextSample.Single().Position);
 	}
 
 	[Fact]
