@@ -217,7 +217,8 @@ public class SpawnedSample: MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         // Otherwise fall back to the mouse position
         else
         {
-            gameObject.transform.position = new Vector3(Input.mousePosition.x, Input.mousePosition.y, -1) + new Vector3(-xOffset, 0, 0);
+            Vector3 pointerWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+            gameObject.transform.position = new Vector3(pointerWorld.x, pointerWorld.y, -1) + new Vector3(-xOffset, 0, 0);
             ScreenScroll();
         }
 
@@ -249,7 +250,8 @@ public class SpawnedSample: MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         // Otherwise fall back to the mouse position
         else
         {
-            gameObject.transform.position = new Vector3(Input.mousePosition.x, Input.mousePosition.y, -1) + new Vector3(-xOffset, 0, 0);
+            Vector3 pointerWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+            gameObject.transform.position = new Vector3(pointerWorld.x, pointerWorld.y, -1) + new Vector3(-xOffset, 0, 0);
         }
 
         // Set on every drag event and cleared only in EndDragging.
