@@ -119,8 +119,7 @@ public class TrackPlay : MonoBehaviour
 
     public void PauseAudio()
     {
-        aud1.Stop();
-        aud1.clip = null;
+        aud1.Pause();
 
 
     }
