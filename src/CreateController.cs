@@ -287,6 +287,10 @@ public class CreateController : MonoBehaviour
         {
             this.EnableSaveButton();
         }
+        else
+        {
+            this.DisableSaveButton();
+        }
     }
 
     public void NewTrack()

@@ -41,6 +41,11 @@ public class CreateLoopCell : MonoBehaviour,
 	{
 		CancelInvoke ();
 	}
+
+	public void OnDestroy ()
+	{
+		EventManager.StopListening ("preview.stop", previewListener);
+	}
 	
 	public void OnPointerDown (PointerEventData eventData)
 	{

@@ -27,13 +27,13 @@ public class PauseTimelineDrag : MonoBehaviour {
 		if(transform.position.x >= Camera.main.transform.position.x + 10f && !playAudioControllerScript.playingAudio && pauseLineDragging){
 			float dist = Vector3.Distance(transform.position,Camera.main.transform.position);
 			dist = dist - 6f;
-            Camera.main.transform.Translate(dist * Time.fixedDeltaTime, 0,0);
+            Camera.main.transform.Translate(dist * Time.deltaTime, 0,0);
 		}
 	
 		if(transform.position.x <= Camera.main.transform.position.x - 10f && !playAudioControllerScript.playingAudio && pauseLineDragging) {
 			float dist = Vector3.Distance(transform.position,Camera.main.transform.position);
 			dist = dist - 6f;
-			Camera.main.transform.Translate(-dist* Time.fixedDeltaTime, 0,0);
+			Camera.main.transform.Translate(-dist* Time.deltaTime, 0,0);
 		}
 	}
 

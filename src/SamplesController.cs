@@ -96,6 +96,7 @@ public class SamplesController : MonoBehaviour {
 		if (_state.Equals(SampleMenuState.Down)){
 			_state = SampleMenuState.Up;
 			animator.Play("SlideUp",0,0f);
+			animator.enabled = true;
 		}
 	}
 
@@ -103,6 +104,7 @@ public class SamplesController : MonoBehaviour {
         if (_state.Equals(SampleMenuState.Up)){
 			_state = SampleMenuState.Down;
 			animator.Play("SlideDown",0,0f);
+			animator.enabled = true;
 		}
 	}
 
