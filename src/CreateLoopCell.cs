@@ -41,6 +41,11 @@ public class CreateLoopCell : MonoBehaviour,
 	{
 		CancelInvoke ();
 	}
+
+	public void OnDestroy ()
+	{
+		EventManager.StopListening ("preview.stop", previewListener);
+	}
 	
 	public void OnPointerDown (PointerEventData eventData)
 	{
@@ -62,6 +67,7 @@ public class CreateLoopCell : MonoBehaviour,
 		EventManager.TriggerEvent ("preview.stop");
 
 		// Delay drag enabling by some time
+		dragEnabled = false;
 		Invoke ("EnableDrag", 0.13f);
 	}
 	
@@ -217,7 +223,7 @@ public class CreateLoopCell : MonoBehaviour,
 		}
 
 		yield return new WaitForSeconds (clipLength);
-			HighlightOff ();
+			ResetPreview ();
 	}
 
 	IEnumerator loadAudiClip (string clipPath)
@@ -249,6 +255,8 @@ public class CreateLoopCell : MonoBehaviour,
 	{
 		// Unsubscribing keeps later stop events from reaching a cell that isn't playing.
 		EventManager.StopListening("preview.stop", previewListener);
+		// A load or end-of-clip wait still running must not act on a later preview.
+		StopAllCoroutines ();
 		isPlayingPreview = false;
 		AudioSource player = Camera.main.GetComponent<AudioSource> ();
 		player.Stop ();

@@ -179,6 +179,18 @@ public class CreateTests
 		app.Frames(8.5f);
 		Assert.False(preview.isPlaying);
 		Assert.Equal(off, HostApp.Find("Steady Groove").transform.parent.GetComponent<Image>().color);
+
+		// a preview that played to its end plays again on the next tap, and a stopped one's end does not cut the next short
+		foreach (string tap in new[] { "play", "stop", "play" })
+		{
+			app.Do("press Steady Groove");
+			app.Do("release Steady Groove");
+			Assert.Equal(tap == "play", preview.isPlaying);
+			app.Frames(3f);
+		}
+		app.Frames(3.5f);
+		Assert.True(preview.isPlaying);
+		Assert.NotEqual(off, HostApp.Find("Steady Groove").transform.parent.GetComponent<Image>().color);
 	}
 
 	[Fact]
@@ -198,6 +210,16 @@ public class CreateTests
 		app.Do("release Basic Beat");
 		Place(app, "Long Rhythm", 16, 4, -0.9f);
 		Assert.Single(Placed());
+
+		// a hold let go without moving leaves the next quick swipe scrolling the list
+		app.Do("press Basic Beat");
+		app.Frames(0.2f);
+		app.Do("release Basic Beat");
+		app.Do("press Basic Beat");
+		app.Do("drag Basic Beat 667 450");
+		Assert.Single(Placed());
+		Assert.True(App.Find("LoopsScroller").GetComponent<ScrollRect>().verticalNormalizedPosition < 1);
+		app.Do("release Basic Beat");
 	}
 
 	[Fact]
@@ -254,6 +276,13 @@ public class CreateTests
 		app.Frames(1f);
 		Assert.True(App.Active("PlayButton") && !App.Active("Timeline"));
 		Assert.Equal(CreateScene.StartX, App.Find("PausedTimeline").transform.position.x);
+
+		// a loop moved on to the bar where it ended last time plays there on the next play
+		app.Do("press SpawnedSample4(Clone) " + At(1, 2, 1));
+		app.Do("drag SpawnedSample4(Clone) " + At(1, 6, 1));
+		app.Do("release SpawnedSample4(Clone)");
+		app.Do("tap PlayButton");
+		Assert.Equal(6, Line(1).trackA.GetComponent<TrackPlay>().nextSample.Single().Position);
 	}
 
 	[Fact]
@@ -275,10 +304,7 @@ public class CreateTests
 
 		Transform view = Camera.main.transform;
 		float x = view.position.x;
-		app.Do("press Video 900 300");
-		app.Do("drag Video 600 300");
-		app.Frames(0.3f);
-		app.Do("release Video");
+		Pan(app);
 		Assert.True(view.position.x > x + 3);
 
 		Place(app, "Long Rhythm", 16, 0, 1);
@@ -286,6 +312,23 @@ public class CreateTests
 		app.Frames(5f);
 		Assert.Equal(App.Find("Timeline").transform.position.x, view.position.x);
 		Assert.True(view.position.x > 2);
+
+		// paused, panned on, played again: the view stays where it was panned to
+		app.Do("tap PauseButton");
+		Pan(app);
+		app.Frames(2.5f);
+		x = view.position.x;
+		app.Do("tap PlayButton");
+		Assert.Equal(x, view.position.x);
+	}
+
+	/// <summary>Drags the view to the left across the grid, so it pans on to later bars.</summary>
+	static void Pan(App app)
+	{
+		app.Do("press Video 900 300");
+		app.Do("drag Video 600 300");
+		app.Frames(0.3f);
+		app.Do("release Video");
 	}
 
 	[Fact]
