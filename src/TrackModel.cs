@@ -321,7 +321,7 @@ public class TrackModel : MonoBehaviour {
     var dbConn = DataService.GetConnection ();
     // Tracks not yet on the server are kept, with their samples.
     var unsynced = dbConn.Table<Track> ().Where (t => t.Synced == false).ToList ();
-    var unsyncedSamples = dbConn.Table<Sample> ().ToList ().Where (s => unsynced.Any (t => t.LocalId == s.TrackId)).ToList ();
+    var unsyncedSamples = unsynced.SelectMany (t => dbConn.Table<Sample> ().Where (s => s.TrackId == t.LocalId)).ToList ();
     dbConn.DropTable<Track> ();
     dbConn.DropTable<Sample> ();
     dbConn.CreateTable<Track> ();
