@@ -44,8 +44,8 @@ public class Client : MonoBehaviour {
 		// this client's.
 		System.Net.ServicePointManager.ServerCertificateValidationCallback = (
 			object sender, 
-			X509Certificate certificateValidationCallback, 
-			X509Chain CharacterInfo, 
+			X509Certificate certificate, 
+			X509Chain chain, 
 			System.Net.Security.SslPolicyErrors errors
 			)=>
 		{
