@@ -533,7 +533,7 @@ public class CreateController : MonoBehaviour
 
         foreach (Track track in trackModel.GetTracksForUser(userModel.currentUser))
         {
-            GameObject cell = Instantiate(resource) as GameObject;
+            GameObject cell = Instantiate(resource);
             cell.GetComponent<TrackCell>().ConfigureWithTrack(track, true);
             addButtonHandler(cell, track);
 

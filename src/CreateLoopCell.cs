@@ -141,7 +141,7 @@ public class CreateLoopCell : MonoBehaviour,
 		// value.
 		string prefabName = string.Format ("Prefabs/SpawnedSample{0}", loop.Bars);
 		var spawnedSampleObj = Resources.Load<GameObject> (prefabName);
-		spawnedSample = GameObject.Instantiate (spawnedSampleObj, new Vector3(), Quaternion.identity) as GameObject;
+		spawnedSample = GameObject.Instantiate (spawnedSampleObj, new Vector3(), Quaternion.identity);
 		spawnedSample.GetComponent<SpawnedSample> ().Configure (pack, loop);
 	}
 

@@ -20,7 +20,7 @@ public class CreateSampleCell : MonoBehaviour {
 		float y = 0;
 		foreach (Loop loop in pack.loops) {
 
-			GameObject createLoopCell = GameObject.Instantiate (createLoopCellObj) as GameObject;
+			GameObject createLoopCell = GameObject.Instantiate (createLoopCellObj);
 			createLoopCell.GetComponent<CreateLoopCell> ().ConfigureWithLoopAndPack (loop, pack);
 
 			// 30 units per bar. With maxWidth 300, two 4-bar loops sit at 0 and 130, and a third

@@ -76,7 +76,7 @@ public class HomeController : MonoBehaviour
         GameObject resource = (GameObject)Resources.Load("Prefabs/Slide");
         foreach (Feature feature in features)
         {
-            GameObject cell = Instantiate(resource) as GameObject;
+            GameObject cell = Instantiate(resource);
             Slide slide = cell.GetComponent<Slide>();
             slide.ConfigureWithFeature(feature);
             hScrollSnap.AddChild(cell);
@@ -238,7 +238,7 @@ public class HomeController : MonoBehaviour
         int currCell = 1;
         foreach (ChartHit hit in chartModel.GetChart(type))
         {
-            GameObject cell = Instantiate(resource) as GameObject;
+            GameObject cell = Instantiate(resource);
             ChartCell chartCell = cell.GetComponent<ChartCell>();
             chartCell.ConfigureWithHit(hit);
 

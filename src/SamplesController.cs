@@ -174,7 +174,7 @@ public class SamplesController : MonoBehaviour {
                 pack = packModel.GetPack(loop.PackId);
                 packHash.Add(pack.Id, pack);
             }
-            GameObject loopCellObject = Instantiate(loopCell) as GameObject;
+            GameObject loopCellObject = Instantiate(loopCell);
             CreateLoopCell loopCellComponent = loopCellObject.GetComponent<CreateLoopCell>();
 
             loopCellComponent.ConfigureWithLoopAndPack(loop,pack);
@@ -214,7 +214,7 @@ public class SamplesController : MonoBehaviour {
         float cellWidth = contentRect.rect.width;
         foreach (Pack pack in packsForType) {
 
-            GameObject cell = Instantiate(sampleCell) as GameObject;
+            GameObject cell = Instantiate(sampleCell);
             CreateSampleCell cellComponent = cell.GetComponent<CreateSampleCell>();
             cellComponent.ConfigureWithPack(pack,cellWidth);
 
@@ -226,7 +226,7 @@ public class SamplesController : MonoBehaviour {
         for (int i=0; i < packsForType.Count; i++) {
             Pack pack = packsForType[i];
 
-            GameObject cell = Instantiate(packCell) as GameObject;
+            GameObject cell = Instantiate(packCell);
             CreatePackCell cellComponent = cell.GetComponent<CreatePackCell>();
             
             cellComponent.ConfigureWithPack(pack);

@@ -47,19 +47,19 @@ public class Spectrum_New : MonoBehaviour {
                 for (int z = 0; z < gridY; z++)
                 {
                     Vector3 pos = new Vector3(-y * xSpacing, z * ySpacing, 0f) + centerOriginalCubePosition;
-                    GameObject block1 = (GameObject)Instantiate(prefab, pos, Quaternion.identity);
+                    GameObject block1 = Instantiate(prefab, pos, Quaternion.identity);
                     block1.transform.SetParent(gameObject.transform);
 
                     Vector3 pos2 = new Vector3(-y * xSpacing, -z * ySpacing, 0f) + centerOriginalCubePosition;
-                    GameObject block2 = (GameObject)Instantiate(prefab, pos2, Quaternion.identity);
+                    GameObject block2 = Instantiate(prefab, pos2, Quaternion.identity);
                     block2.transform.SetParent(gameObject.transform);
 
                     Vector3 pos3 = new Vector3(y * xSpacing, z * ySpacing, 0f) + centerOriginalCubePosition;
-                    GameObject block3 = (GameObject)Instantiate(prefab, pos3, Quaternion.identity);
+                    GameObject block3 = Instantiate(prefab, pos3, Quaternion.identity);
                     block3.transform.SetParent(gameObject.transform);
 
                     Vector3 pos4 = new Vector3(y * xSpacing, -z * ySpacing, 0f) + centerOriginalCubePosition;
-                    GameObject block4 = (GameObject)Instantiate(prefab, pos4, Quaternion.identity);
+                    GameObject block4 = Instantiate(prefab, pos4, Quaternion.identity);
                     block4.transform.SetParent(gameObject.transform);
 
                     CubeGroups groupOfBlocks = new CubeGroups(block1, block2, block3, block4);

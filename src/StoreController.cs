@@ -156,7 +156,7 @@ public class StoreController : MonoBehaviour {
         float cellHeight = halfWidth + 12;
 
         foreach (Pack pack in packs) {
-            GameObject cell = Instantiate(packCell) as GameObject;
+            GameObject cell = Instantiate(packCell);
             PackCell cellComponent = cell.GetComponent<PackCell>();
 
             cellComponent.ConfigureWithPack(pack);
@@ -237,7 +237,7 @@ public class StoreController : MonoBehaviour {
         GameObject slideCell = (GameObject)Resources.Load("Prefabs/Slide");
 
         foreach (Feature feature in features) {
-            GameObject slide = Instantiate(slideCell) as GameObject;
+            GameObject slide = Instantiate(slideCell);
             Slide slideComponent = slide.GetComponent<Slide>();
 
             slideComponent.ConfigureWithFeature(feature);
