@@ -81,8 +81,7 @@ public class CameraDrag : MonoBehaviour
 			// If the ray hits nothing, dragTarget keeps its last hit point.
 			if (Physics.Raycast (Camera.main.ScreenPointToRay (Input.mousePosition), out hit, 10000f))
 			{
-				Vector3 hitPoint = hit.point;
-				dragTarget = hitPoint;
+				dragTarget = hit.point;
 			}
 			
 			Vector3 dragDistance = dragTarget - dragOrigin;
@@ -138,8 +137,7 @@ public class CameraDrag : MonoBehaviour
 		dragTail = 0f;
 		if (Physics.Raycast (Camera.main.ScreenPointToRay (Input.mousePosition), out hit, 10000f))
 		{
-			Vector3 hitPoint = hit.point;
-			dragOrigin = hitPoint;
+			dragOrigin = hit.point;
 		}
 	}
 	

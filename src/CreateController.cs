@@ -468,7 +468,6 @@ public class CreateController : MonoBehaviour
         track.Shared = shareTrack;
 
         float maxEndTime = 0f;
-        int trackCounter = 0;
         foreach (GameObject go in trackDistributors)
         {
             TrackDistributor distributor = go.GetComponent<TrackDistributor>();
@@ -476,8 +475,6 @@ public class CreateController : MonoBehaviour
                 maxEndTime = distributor.endTimeOfLastSample;
 
             track.samples.AddRange(distributor.samples);
-
-            trackCounter++;
         }
         track.Length = maxEndTime;
 
@@ -642,12 +639,10 @@ public class CreateController : MonoBehaviour
 
         snapshot.Title = trackTitle.GetComponent<Text>().text;
 
-        int trackCounter = 0;
         foreach (var go in trackDistributors)
         {
             TrackDistributor distributor = go.GetComponent<TrackDistributor>();
             snapshot.samples.AddRange(distributor.samples);
-            trackCounter++;
         }
 
         trackModel.SaveSnapshot(snapshot);

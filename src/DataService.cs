@@ -44,8 +44,7 @@ public class DataService : MonoBehaviour {
 			File.WriteAllBytes(filePath, load.bytes);
         }
         
-        string filepath = filePath;
-        _connection = new SQLiteConnection(filepath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
+        _connection = new SQLiteConnection(filePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
     }
 
     public static SQLiteConnection GetReadOnlyConnection(string dbVersion = null) {

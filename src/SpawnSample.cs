@@ -47,13 +47,8 @@ public class SpawnSample : MonoBehaviour {
 			
 				curPosition = Camera.main.ScreenToWorldPoint(curScreenPoint) + offset;
 				currentMousePosition = curPosition;
-				float xDistance = currentMousePosition.x;
-				float opXDistance = onPressPosition.x;
-				float xDistanceValue = Mathf.Abs(xDistance - opXDistance);
-				
-				float yDistance = currentMousePosition.y;
-				float yopXDistance = onPressPosition.y;
-				float yDistanceValue = Mathf.Abs(yDistance - yopXDistance);
+				float xDistanceValue = Mathf.Abs(currentMousePosition.x - onPressPosition.x);
+				float yDistanceValue = Mathf.Abs(currentMousePosition.y - onPressPosition.y);
 				if(xDistanceValue > dragThreashold && !sampleSpawned && yDistanceValue < 3f){
 					dragged = true;
 				}

@@ -6,8 +6,7 @@ public class TextValidation : MonoBehaviour {
 
 	public void ValidateCharacter()
 	{
-		string ProcessedReplaceText = ReplaceInvalid (GetComponent<UnityEngine.UI.InputField>().text);
-		GetComponent<UnityEngine.UI.InputField>().text = ProcessedReplaceText;
+		GetComponent<UnityEngine.UI.InputField>().text = ReplaceInvalid (GetComponent<UnityEngine.UI.InputField>().text);
 	}
 
 	public static string ReplaceInvalid(string text)

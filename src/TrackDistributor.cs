@@ -12,10 +12,7 @@ public class TrackDistributor : MonoBehaviour
     {
         int IComparer<Sample>.Compare(Sample _objA, Sample _objB)
         {
-            int objAIndex = _objA.Position;
-            int objBIndex = _objB.Position;
-
-            return objAIndex.CompareTo(objBIndex);
+            return _objA.Position.CompareTo(_objB.Position);
         }
     }
 
