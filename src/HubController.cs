@@ -132,7 +132,7 @@ public class HubController : MonoBehaviour
 	public void TermsButtonTapped()
 	{
 		Application.OpenURL("https://musicapp.example/terms.html");
-		AnalyticsManager.LogContentView("external", "terms");
+		AnalyticsManager.LogContentView(AnalyticsManager.ExternalContent, "terms");
 	}
 
 	public void LoadExternalLink(string url)
