@@ -16,7 +16,7 @@ using UnityEngine.UI.Extensions;
 using Xunit;
 using static App;
 
-/// <summary>The own-code faults of issues 6, 9 and 14, each tried through the job it breaks.</summary>
+/// <summary>The own-code faults, each tried through the job it breaks.</summary>
 public class FaultTests
 {
 	/// <summary>A write time set on files on disk: a download that writes them again changes it.</summary>

@@ -11,7 +11,7 @@ using UnityEngine.UI.Extensions;
 using Xunit;
 using static App;
 
-/// <summary>The hub jobs of the start issue, each from a start of the app through the console's input.</summary>
+/// <summary>The hub jobs, each from a start of the app through the console's input.</summary>
 public class HubTests
 {
 	[Fact]

@@ -11,8 +11,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The Profile tab's jobs (issue 4: 10-16 and 18), then the download and client rules they rest on. A successful
-/// registration and the recover panel are tried in FaultTests (issue 6).</summary>
+/// <summary>The Profile tab's jobs, then the download and client rules they rest on. A successful registration and the
+/// recover panel are tried in FaultTests.</summary>
 public class ProfileTests
 {
 	static RemxServer.User NewUser(string dj = "", params string[] tracks)
@@ -42,7 +42,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job10_RegisterShowsEachMessage()
+	public void RegisterShowsEachMessage()
 	{
 		string taken = NewUser().username, email = "new" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@example.com";
 		var app = new App();
@@ -71,7 +71,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job11_LogInWithPasswordThenWithFacebook()
+	public void LogInWithPasswordThenWithFacebook()
 	{
 		var u = NewUser("", "Night Drive");
 		var app = new App();
@@ -97,7 +97,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job12_ResetLinkFillsTheRecoverCode()
+	public void ResetLinkFillsTheRecoverCode()
 	{
 		Application.persistentDataPath = Directory.CreateTempSubdirectory("remx-test").FullName;
 		PlayerPrefs.SetString("forgot.token", "123456");
@@ -107,7 +107,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job13_ProfileNameTracksPacksPullAndLogout()
+	public void ProfileNameTracksPacksPullAndLogout()
 	{
 		var app = Profile(NewUser());
 		app.Until(() => App.Active("NoTracksButton"), what: "no-tracks button");
@@ -136,7 +136,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job14_DownloadAndDeleteAPurchasedPack()
+	public void DownloadAndDeleteAPurchasedPack()
 	{
 		var u = NewUser();
 		lock (App.Server) u.Packs.Add(4);
@@ -157,7 +157,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job15_TrackActionSheetDeleteAndEdit()
+	public void TrackActionSheetDeleteAndEdit()
 	{
 		var u = NewUser("", "Drop Me", "Keep Me");
 		var app = Profile(u);
@@ -185,7 +185,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job16_SettingsRefuseThenSaveAndClose()
+	public void SettingsRefuseThenSaveAndClose()
 	{
 		var u = NewUser("DJ Old");
 		var app = Profile(u);
@@ -215,7 +215,7 @@ public class ProfileTests
 	}
 
 	[Fact]
-	public void Job18_ExpiredTokenIsRefreshedAndAFailedRefreshDropsCredentials()
+	public void ExpiredTokenIsRefreshedAndAFailedRefreshDropsCredentials()
 	{
 		var u = NewUser("", "One");
 		var app = Profile(u);
