@@ -345,7 +345,11 @@ public class TrackModel : MonoBehaviour {
     // Remove any conflicting tracks
     dbConn.RunInTransaction(() =>
     {
-      dbConn.Delete(track);
+      foreach (Track conflicting in dbConn.Table<Track>().Where(x => x.Id == track.Id))
+      {
+        foreach (Sample sample in dbConn.Table<Sample>().Where(x => x.TrackId == conflicting.LocalId)) dbConn.Delete(sample);
+        dbConn.Delete(conflicting);
+      }
       if (oldTrack != null) {
         dbConn.Delete(oldTrack);
         track.LocalId = oldTrack.LocalId;

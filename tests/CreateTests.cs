@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
 using RemxHost;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -480,6 +482,36 @@ public class CreateTests
 		app.Frames(0.6f);
 		Open(app);
 		app.Until(() => ServerHas(user, "Offline Two"), 60, "sync at start");
+
+		// At log-in the unsent tracks are sent as mine are fetched: with the fetch's answer handled before the send's,
+		// the track is still held once, with its samples.
+		TrackModel tracks = OnCamera<TrackModel>();
+		Client.BASE_URL = "http://127.0.0.1:9";
+		tracks.SaveTrack(new Track { Title = "Offline Three", samples = { new Sample(0, 1, 51, 1) } }, null);
+		app.Frames(0.5f);
+		var release = new ManualResetEventSlim();
+		// An address that hands the request on to the server at once and holds back its answer until released.
+		Client.BASE_URL = ProfileTests.Listen(request => {
+			var ask = new HttpRequestMessage(new HttpMethod(request.HttpMethod), App.Server.Base + request.RawUrl) { Content = new StreamContent(request.InputStream) };
+			ask.Headers.TryAddWithoutValidation("Authorization", request.Headers["Authorization"]);
+			HttpResponseMessage answer = new HttpClient().Send(ask);
+			string body = answer.Content.ReadAsStringAsync().Result;
+			release.Wait();
+			return ((int)answer.StatusCode, body);
+		});
+		tracks.SyncTracks();
+		app.Until(() => ServerHas(user, "Offline Three"), 60, "track sent");
+		Client.BASE_URL = App.Server.Base;
+		loaded = false;
+		tracks.LoadMyTracks(list => loaded = true);
+		app.Until(() => loaded, 60, "my tracks");
+		release.Set();
+		var db = DataService.GetConnection();
+		app.Until(() => db.Table<Track>().Where(t => t.Synced == false).Count() == 0, 60, "answer handled");
+		Track sent = db.Table<Track>().Where(t => t.Title == "Offline Three").Single();
+		Assert.Single(tracks.LoadLocalTrack(sent.LocalId.Value).samples);
+		var held = db.Table<Track>().ToList().Select(t => t.LocalId.Value);
+		Assert.All(db.Table<Sample>().ToList().Select(s => s.TrackId), id => Assert.Contains(id, held));
 	}
 
 	[Fact]

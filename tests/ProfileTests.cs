@@ -242,7 +242,7 @@ public class ProfileTests
 	}
 
 	/// <summary>A loopback server answering every request with answer(request), each on its own thread: status and body.</summary>
-	static string Listen(Func<HttpListenerRequest, (int, string)> answer)
+	internal static string Listen(Func<HttpListenerRequest, (int, string)> answer)
 	{
 		var probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
